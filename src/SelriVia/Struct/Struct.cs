@@ -1,0 +1,30 @@
+using System;
+
+namespace SolraZo.Struct
+{
+    public class Struct
+    {
+        public const int FALSE = 0, TRUE = 1;
+
+        protected int ParseInt32(String s) {
+            if (s.Length == 0) {
+                s = "0";
+            }
+            return int.Parse(s.Replace(".0", ""));
+        }
+
+        protected long ParseInt64(String s)
+        {
+            return Int64.Parse(s.Replace(".0", ""));
+        }
+        protected double ParseDouble(String s)
+        {
+            double d = Double.Parse(s.Replace(".", ","));
+            return Math.Round(d * 100) / 100;
+        }
+        protected double ParseDoubleNonRounded(String s)
+        {
+            return Double.Parse(s.Replace(".", ","));
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Text;
+namespace SolraZo.Utils
+{
+    public class Base64
+    {
+        public static string Encode64String(string toEncode)
+        {
+            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
+            string returnValue = System.Convert.ToBase64String(bytes);
+            return returnValue;
+        }
+    }
+}

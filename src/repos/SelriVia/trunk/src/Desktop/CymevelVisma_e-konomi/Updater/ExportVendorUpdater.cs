@@ -1,0 +1,217 @@
+using SelriVia.Struct;
+using AdkNet4Wrapper;
+using SolraZo.Struct;
+using SolraZo.Utils;
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization.Json;
+using System.Net;
+using System.IO;
+using System.Text;
+
+namespace SolraZo.Updater
+{
+    class ExportVendorUpdater : Updater
+    {
+        public void Sync() 
+        {
+            string url = MainForm.instance.getServerAddress() + "api/business/vendor/list?";
+            url += "flash=1";
+            url += "&uid=" + MainForm.instance.user.idExternal;
+            url += "&cert=" + MainForm.instance.user.password.Substring(0, 7);
+            url += "&company=" + MainForm.instance.company.id;
+            url += "&parameterMap={\"status\":\"active\",\"vendorListSortField\":\"name\",\"newMethod\":true,\"columns\":{\"vendorList\":[\"id\",\"plusgiro\",\"bankgiro\"]}}";
+
+            try 
+            {
+                MainForm.log("\nLaddar leverantörer från Cymevel.");
+
+                WebClient wc = new WebClient();
+                string result = wc.DownloadString(url);
+
+                List<Vendor> alreadyExportedVendors = new List<Vendor>();
+
+                DataContractJsonSerializer customerSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorListJson));
+                using (MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(result)))
+                {
+                    SelriVia.Struct.VendorListJson customerList = (SelriVia.Struct.VendorListJson)customerSerializer.ReadObject(ms);
+
+                    foreach (VendorList customerJson in customerList.vendorList)
+                    {
+                        string bankgiro = customerJson.bankgiro;
+                        string plusgiro = customerJson.plusgiro;
+                        if ((bankgiro != null && bankgiro != "") || (plusgiro != null && plusgiro != ""))
+                        {
+                            Vendor v = new Vendor();
+                            v.bankgiro = bankgiro;
+                            v.plusgiro = plusgiro;
+                            alreadyExportedVendors.Add(v);
+                        }
+                    }
+                }
+
+                synchVendors(alreadyExportedVendors);
+
+                MainForm.log("\nLeverantörer synkroniserade med Cymevel.");
+            }
+            catch (Exception ex)
+            {
+                MainForm.log("Fel i hämtning: " + ex.Message);
+                MainForm.log("URL: " + url.Replace("&cert=" + MainForm.instance.user.password.Substring(0, 7), "&cert=***"));
+                MainForm.log(ex);
+            }
+        }
+
+        private string getString(int pData, int key) 
+        {
+            string buf = new string(' ', 500);
+
+            Api.ADKERROR rc = Api.AdkGetStr(pData, key, ref buf, buf.Length);
+            VismaUtil.checkError(rc, "key=" + key, "");
+
+            byte[] bytes = Encoding.UTF8.GetBytes(buf);
+            string value = Encoding.UTF8.GetString(bytes);
+            return value;
+        }
+        private int getBool(int pData, int key)
+        {
+            int buf = 0;
+
+            Api.ADKERROR rc = Api.AdkGetBool(pData, key, ref buf);
+            VismaUtil.checkError(rc, "key=" + key, "");
+
+            return buf;
+        }
+
+        private void synchVendors(List<Vendor> vendors)
+        {
+            Api.ADKERROR rc;
+            int pData = Api.AdkCreateData(12);
+            rc = Api.AdkFind(pData);
+            while (rc.lRc == 0)
+            {
+                string bankgiro = getString(pData, 17);
+                bankgiro = bankgiro.Trim();
+
+                string plusgiro = getString(pData, 18);
+                plusgiro = plusgiro.Trim();
+
+                int inactive = getBool(pData, 57);
+
+                if ((bankgiro != null && bankgiro != "") || (plusgiro != null && plusgiro != ""))
+                {
+                    //and not inactive
+                    if (inactive != 1)
+                    {
+                        bool alreadyExported = false;
+                        //kolla om finns i vendorlistan
+                        foreach (Vendor v in vendors)
+                        {
+                            if ((bankgiro != null && bankgiro != "" && v.bankgiro == bankgiro) || (plusgiro != null && plusgiro != "" && v.plusgiro == plusgiro))
+                            {
+                                alreadyExported = true;
+                                break;
+                            }
+                        }
+
+                        //if not in list => export to Cymevel
+                        if (alreadyExported == false)
+                        {
+                            SelriVia.Struct.VendorJson c = new SelriVia.Struct.VendorJson();
+                            c.id = 0;
+                            c.company = int.Parse(MainForm.instance.company.id);
+                            c.name = getString(pData, 1);
+                            c.number = getString(pData, 0);
+                            c.registrationNumber = getString(pData, 14);
+                            c.bankgiro = getString(pData, 17);
+                            c.plusgiro = getString(pData, 18);
+
+                            c.address = getString(pData, 3);
+                            string zipCode = getString(pData, 6);
+                            int zip = 0;
+                            if (zipCode != null) {
+                                zipCode = zipCode.Replace(" ", "");
+                                if (Int32.TryParse(zipCode, out zip)) {
+                                    c.zip = zip;
+                                }
+                            }
+                            c.city = getString(pData, 7);
+
+                            string countryCode = getString(pData, 8);
+                            c.country = getCountryId(countryCode);
+                            
+                            c.phone0 = getString(pData, 9);
+                            c.phone1 = getString(pData, 10);
+                            c.email = getString(pData, 43);
+                            c.note = getString(pData, 50);
+                            c.paymentTerms = 30;
+
+                            c.active = true;
+
+                            MainForm.log("Skickar leverantör till Cymevel: " + c.name + ", " + c.bankgiro + ", " + c.plusgiro);
+
+                            sendVendorToCymevel(c);
+                        }
+
+                    }
+                }
+                rc = Api.AdkNext(pData);
+            }
+        }
+
+        private void sendVendorToCymevel(SelriVia.Struct.VendorJson v)
+        {
+            string url = MainForm.instance.getServerAddress() + "api/business/vendor/update?";
+            url += "flash=1";
+            url += "&uid=" + MainForm.instance.user.idExternal;
+            url += "&cert=" + MainForm.instance.user.password.Substring(0, 7);
+            url += "&company=" + MainForm.instance.company.id;
+
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+            httpWebRequest.ContentType = "application/json";
+            httpWebRequest.Method = "POST";
+
+            using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
+            {
+                var memStream = new System.IO.MemoryStream();
+                DataContractJsonSerializer customerSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorJson));
+                customerSerializer.WriteObject(memStream, v);
+
+                memStream.Position = 0;
+
+                var sr = new System.IO.StreamReader(memStream);
+                var myStr = sr.ReadToEnd();
+
+                streamWriter.Write(myStr);
+                streamWriter.Flush();
+                streamWriter.Close();
+            }
+
+            var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+            using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
+            {
+                var result = streamReader.ReadToEnd();
+            }
+        }
+
+        private int getCountryId(string countryCode)
+        {
+            //1045 = Danmark
+            //1046 = Finland
+            //1047 = Norge
+            //1049 = Tyskland
+
+            int countryId = 0;
+
+            switch (countryCode)
+            {
+                case "DK": countryId = 1045; break;
+                case "DE": countryId = 1049; break;
+                case "NO": countryId = 1047; break;
+                default: countryId = 1046; break;
+            }
+
+            return countryId;
+        }
+    }
+}
