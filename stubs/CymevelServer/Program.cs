@@ -4,10 +4,12 @@
 // change writes the whole state to a file outside the tracked tree.
 //   dotnet CymevelServer.dll [--data <file>] [--state <file>] [--certs <folder>]
 // It listens on https://localhost/ (port 443) with the certificate scripts/setup.sh makes in /etc/selrivia.
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
+using Microsoft.AspNetCore.WebUtilities;
 
 var builder = WebApplication.CreateBuilder(args);
 string dataFile = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.xml");
@@ -32,6 +34,19 @@ string Letters(string value) => letters.Aggregate(value ?? "", (v, l) => v.Repla
 string Hash(XElement user) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes((string)user.Element("password")))).ToLowerInvariant();
 XElement Copy(XElement e, params string[] names) => new XElement(e.Name, names.Select(n => e.Element(n)).Where(c => c != null));
 void Save() => db.Save(stateFile);
+string[] dateNames = { "invoiceDate", "dueDate", "paymentDate", "cTime" };
+string[] marks = { "exported", "paid", "paidDate", "restAmount" };
+// An element as SelriVia reads it: without the server's marks, dates as Unix time in milliseconds (noon UTC).
+XElement Out(XElement e)
+{
+    XElement copy = new XElement(e);
+    copy.Elements().Where(c => marks.Contains(c.Name.LocalName)).Remove();
+    foreach (XElement date in copy.Descendants().Where(c => dateNames.Contains(c.Name.LocalName) && c.Value.Length == 10))
+        date.Value = DateTimeOffset.ParseExact(date.Value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).AddHours(12).ToUnixTimeMilliseconds().ToString();
+    return copy;
+}
+bool Marked(XElement e, string mark) => (string)e.Element(mark) == "1";
+string[] List(string value, char separator) => (value ?? "").Split(separator, StringSplitOptions.RemoveEmptyEntries);
 
 app.Run(async context =>
 {
@@ -45,14 +60,60 @@ app.Run(async context =>
         XElement company = user?.Parent.Elements("company").FirstOrDefault(c => (string)c.Attribute("user") == (string)user.Element("id")
             && (Query("company") != null ? (string)c.Element("id") == Query("company") : (string)c.Element("registrationNumber") == Query("registrationNumber")));
         string path = context.Request.Path.Value.Trim('/');
+        Dictionary<string, Microsoft.Extensions.Primitives.StringValues> form = QueryHelpers.ParseQuery(body);
+        string Form(string key) => form.TryGetValue(key, out var value) ? value.ToString() : null;
+        bool InPeriod(XElement e, string date) => string.CompareOrdinal((string)e.Element(date) ?? "", Query("fromDate")) >= 0
+            && string.CompareOrdinal((string)e.Element(date) ?? "", Query("toDate")) <= 0;
+        // The company's documents of this kind in the period that are not yet exported, followed by their rows.
+        IEnumerable<XElement> Documents(string kind)
+        {
+            var documents = company.Elements(kind).Where(d => !Marked(d, "exported") && InPeriod(d, "invoiceDate")).ToList();
+            var ids = documents.Select(d => (string)d.Element("id")).ToHashSet();
+            return documents.Concat(company.Elements(kind + "row").Where(r => ids.Contains((string)r.Element(kind)))).Select(Out);
+        }
+        XElement Document(string kind, string id) => company.Elements(kind).FirstOrDefault(d => (string)d.Element("id") == id);
         answer = path switch
         {
             "Login" => db.Elements("user").Where(u => (string)u.Element("username") == Letters(Query("username")) && (string)u.Element("password") == Letters(Query("password")))
                 .Select(u => new XElement("user", Copy(u, "id", "idExternal", "name", "email").Elements(), new XElement("password", Hash(u)))).FirstOrDefault() ?? new XElement("user"),
             _ when user == null => 403,
             "GetCompany" => company == null ? new XElement("company") : Copy(company, "id", "name", "registrationNumber", "companysettingList"),
+            _ when company == null => 403,
+            "business/GetVismaExport" => new XElement("vismaExport", db.Element("version"),
+                Copy(company, "inputVatAccount", "outputVatAccount", "inputForeignPaymentAccount", "outputForeignPaymentAccount").Elements(),
+                company.Elements("customer").Select(Out), company.Elements("project").Select(Out),
+                Query("exportCustomerInvoices") == "1" ? Documents("invoice") : null,
+                Query("exportVendorInvoices") == "1" ? company.Elements("vendor").Select(Out).Concat(Documents("vendorinvoice")) : null,
+                new XElement("unpaidInvoices", string.Join(";", company.Elements("invoice").Where(i => Marked(i, "exported") && !Marked(i, "paid")).Select(i => (string)i.Element("number"))))),
+            "business/UpdateVismaExport" => UpdateVismaExport(),
+            "business/GetVismaExportInvoicepayments" => new XElement("vismaExport", db.Element("version"),
+                company.Elements("invoice").Where(i => InPeriod(i, "paymentDate")).Select(Out)),
             _ => 404,
         };
+
+        // Marks the invoices exported (supplier invoices with their voucher number), and paid where Visma shows them paid:
+        // "number[:date]" items, or part payments "number:date:key:rest amount", paid when nothing rests.
+        object UpdateVismaExport()
+        {
+            foreach (string id in List(Form("exportedInvoiceIds"), ';'))
+                Document("invoice", id)?.SetElementValue("exported", "1");
+            foreach (string[] pair in List(Form("exportedVendorinvoiceIds"), ';').Select(p => p.Split(':')))
+            {
+                Document("vendorinvoice", pair[0])?.SetElementValue("exported", "1");
+                Document("vendorinvoice", pair[0])?.SetElementValue("bookkeepingId", pair[1]);
+            }
+            foreach (string[] payment in List(Form("paidInvoiceIds"), ';').Select(p => p.Split(':')))
+            {
+                XElement invoice = company.Elements("invoice").FirstOrDefault(i => (string)i.Element("number") == payment[0]);
+                if (invoice == null) continue;
+                if (payment.Length > 1) invoice.SetElementValue("paidDate", payment[1]);
+                if (payment.Length > 3) invoice.SetElementValue("restAmount", payment[3]);
+                if (payment.Length < 4 || double.Parse(payment[3].Replace(',', '.'), CultureInfo.InvariantCulture) == 0)
+                    invoice.SetElementValue("paid", "1");
+            }
+            Save();
+            return new XElement("response", 1);
+        }
     }
     if (answer is int status)
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,17 +11,29 @@ using Xunit;
 
 namespace SelriVia.Tests
 {
-    // The program as Program.Main sets it going, on its own STA thread, on a company folder.
+    // The program as Program.Main sets it going, on a company folder. Mono's Windows Forms ties the
+    // background worker's callbacks to the first thread that ran a form, so every start runs on one STA thread.
     class App : IDisposable
     {
         public readonly string Company;
         public readonly MainForm Form;
-        readonly Thread thread;
+        readonly ManualResetEventSlim ended = new ManualResetEventSlim();
+        static readonly BlockingCollection<Action> starts = new BlockingCollection<Action>();
 
         static App()
         {
             // MainForm.getServerAddress: this file in the working directory chooses https://localhost/.
             File.WriteAllText("cymevel.localhost", "");
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action start in starts.GetConsumingEnumerable())
+                {
+                    start();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         public App(string company = null)
@@ -28,9 +41,11 @@ namespace SelriVia.Tests
             Company = company ?? Seed.Company();
             MainForm.instance = null;
             MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            thread = new Thread(() => main.Invoke(null, new object[] { new[] { Company, Path.GetDirectoryName(Company) } }));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            starts.Add(() =>
+            {
+                main.Invoke(null, new object[] { new[] { Company, Path.GetDirectoryName(Company) } });
+                ended.Set();
+            });
             WaitFor(() => MainForm.instance != null && MainForm.instance.IsHandleCreated);
             Form = MainForm.instance;
             WaitFor(() => Messages.Contains("Ansluten till Visma"));
@@ -100,6 +115,43 @@ namespace SelriVia.Tests
             Click("LoginButton");
         }
 
+        // Sets the period and the checkboxes and presses the button.
+        public void Start(string button, bool customerInvoices = true, bool vendorInvoices = true, bool sendPayments = false,
+            bool markPrinted = false, bool cancel = false)
+        {
+            WaitFor(() => Enabled(button));
+            On(() =>
+            {
+                Form.toDateTimePicker.Value = new DateTime(2026, 11, 30);
+                Form.fromDateTimePicker.Value = new DateTime(2026, 11, 1);
+                Form.customerInvoiceCheckbox.Checked = customerInvoices;
+                Form.vendorInvoiceCheckbox.Checked = vendorInvoices;
+                Form.sendPaymentsCheckbox.Checked = sendPayments;
+                Form.markInvoicesAsPrinted.Checked = markPrinted;
+                Control<Button>(button).PerformClick();
+                if (cancel)
+                {
+                    Control<Button>("exportCancelBtn").PerformClick();
+                }
+            });
+        }
+
+        // Waits for the transfer to end; returns the status it ended with.
+        public string Finish()
+        {
+            string status = null;
+            WaitFor(() => (status = On(() => Control<Label>("progressLabel").Text)).StartsWith("Överföring ") && !Enabled("exportCancelBtn"));
+            On(() => Control<Label>("progressLabel").Text = "Överföringsstatus");
+            return status;
+        }
+
+        public string Transfer(string button, bool customerInvoices = true, bool vendorInvoices = true, bool sendPayments = false,
+            bool markPrinted = false, bool cancel = false)
+        {
+            Start(button, customerInvoices, vendorInvoices, sendPayments, markPrinted, cancel);
+            return Finish();
+        }
+
         public bool Enabled(string name)
         {
             return On(() => Control<Control>(name).Enabled);
@@ -117,22 +169,16 @@ namespace SelriVia.Tests
 
         public bool Running
         {
-            get { return thread.IsAlive; }
+            get { return !ended.IsSet; }
         }
 
         public void Dispose()
         {
-            if (thread.IsAlive)
+            if (Running)
             {
-                try
-                {
-                    On(() => Form.Close());
-                }
-                catch (InvalidOperationException)
-                {
-                }
+                On(() => Form.Close());
             }
-            Assert.True(thread.Join(30000));
+            Assert.True(ended.Wait(30000));
         }
     }
 }

@@ -23,7 +23,8 @@ namespace SelriVia.Tests
             process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --data \"" + data + "\" --state \"" + StateFile + "\"")
             {
                 UseShellExecute = false,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
             });
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
@@ -31,7 +32,7 @@ namespace SelriVia.Tests
             }
             if (line == null)
             {
-                throw new InvalidOperationException("The Cymevel server stand-in did not start.");
+                throw new InvalidOperationException("The Cymevel server stand-in did not start: " + process.StandardError.ReadToEnd());
             }
         }
 
