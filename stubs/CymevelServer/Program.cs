@@ -8,6 +8,8 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.WebUtilities;
 
@@ -47,6 +49,10 @@ XElement Out(XElement e)
 }
 bool Marked(XElement e, string mark) => (string)e.Element(mark) == "1";
 string[] List(string value, char separator) => (value ?? "").Split(separator, StringSplitOptions.RemoveEmptyEntries);
+XElement FromJson(string name, JsonNode json, params string[] fields) => new XElement(name, fields.Select(f => new XElement(f, json?[f]?.ToString() ?? "")));
+int NextId(XElement company, string kind) => company.Elements(kind).Select(e => (int)e.Element("id")).DefaultIfEmpty(0).Max() + 1;
+// The country ids of ExportCustomerUpdater.getCountryId; the others are left to Visma's default, SE.
+var countryCodes = new Dictionary<string, string> { ["1045"] = "DK", ["1047"] = "NO", ["1049"] = "DE" };
 
 app.Run(async context =>
 {
@@ -88,6 +94,15 @@ app.Run(async context =>
             "business/UpdateVismaExport" => UpdateVismaExport(),
             "business/GetVismaExportInvoicepayments" => new XElement("vismaExport", db.Element("version"),
                 company.Elements("invoice").Where(i => InPeriod(i, "paymentDate")).Select(Out)),
+            "business/UpdateVismaVendorinvoice" => UpdateVismaVendorinvoice(),
+            "business/UpdateVismaAccounts" => UpdateVismaAccounts(),
+            "api/business/customer/list" => JsonSerializer.Serialize(new { customerList = company.Elements("customer")
+                .Select(c => new { id = (int)c.Element("id"), reference = (string)c.Element("reference") }) }),
+            "api/business/customer/update" => Add("customer", AddCustomer(JsonNode.Parse(body))),
+            "api/business/vendor/list" => JsonSerializer.Serialize(new { vendorList = company.Elements("vendor")
+                .Select(v => new { id = (int)v.Element("id"), bankgiro = (string)v.Element("bankgiro"), plusgiro = (string)v.Element("plusgiro") }) }),
+            "api/business/vendor/update" => Add("vendor", FromJson("vendor", JsonNode.Parse(body), "number", "name", "registrationNumber", "bankgiro", "plusgiro",
+                "address", "zip", "city", "country", "phone0", "phone1", "email", "note", "paymentTerms")),
             _ => 404,
         };
 
@@ -113,6 +128,48 @@ app.Run(async context =>
             }
             Save();
             return new XElement("response", 1);
+        }
+
+        // Stores a supplier invoice of Visma's for Cymevel's projects; refused when a row names a project Cymevel doesn't know.
+        object UpdateVismaVendorinvoice()
+        {
+            var rows = Enumerable.Range(0, form.Count).TakeWhile(i => form.ContainsKey("row" + i + "Name")).Select(i => new XElement("row",
+                new[] { "AccountNumber", "ProjectNumber", "Name", "Price" }.Select(f => new XElement(f, Form("row" + i + f))))).ToList();
+            if (!rows.All(r => r.Element("ProjectNumber").Value == "" || company.Elements("project").Any(p => p.Element("number").Value.TrimStart('0') == r.Element("ProjectNumber").Value.TrimStart('0'))))
+                return new XElement("response", 0);
+            company.Add(new XElement("vismaVendorinvoice", new[] { "vendorNumber", "vendorName", "vendorBankgiro", "vendorPlusgiro", "credit", "invoiceNumber",
+                "invoiceDate", "dueDate", "vatPrice", "price", "ocrNumber", "bookkeepingId" }.Select(f => new XElement(f, Form(f))), rows));
+            Save();
+            return new XElement("response", 1);
+        }
+
+        // The chart of accounts as "number:::name;;;number:::name".
+        object UpdateVismaAccounts()
+        {
+            company.Element("accountList")?.Remove();
+            company.Add(new XElement("accountList", body.Split(";;;", StringSplitOptions.RemoveEmptyEntries).Select(a => a.Split(":::"))
+                .Select(a => new XElement("account", new XElement("number", a[0].Trim()), new XElement("name", a.Length > 1 ? a[1].Trim() : "")))));
+            Save();
+            return new XElement("response", 1);
+        }
+
+        XElement AddCustomer(JsonNode customer)
+        {
+            XElement address = FromJson("address", customer?["invoiceAddressObject"], "address", "zip", "city", "country");
+            return new XElement("customer", FromJson("customer", customer, "reference", "name", "registrationNumber", "type").Elements(), address.Elements(),
+                new XElement("countryCode", countryCodes.GetValueOrDefault(address.Element("country").Value, "")),
+                FromJson("customer", customer, "phone0", "phone1", "email", "vatNumber", "note", "paymentTerms", "insightCode").Elements(),
+                new XElement("contactList", (customer?["contactList"] as JsonArray ?? new JsonArray()).Select(c => FromJson("customercontact", c, "firstName", "lastName"))));
+        }
+
+        // Adds a customer or supplier with a new id.
+        string Add(string kind, XElement added)
+        {
+            int id = NextId(company, kind);
+            added.AddFirst(new XElement("id", id));
+            company.Add(added);
+            Save();
+            return JsonSerializer.Serialize(new { id });
         }
     }
     if (answer is int status)
