@@ -36,7 +36,7 @@ namespace SelriVia.Tests
             thread.Start();
         }
 
-        public App(string company = null)
+        public App(string company = null, bool connect = true)
         {
             Company = company ?? Seed.Company();
             MainForm.instance = null;
@@ -48,7 +48,7 @@ namespace SelriVia.Tests
             });
             WaitFor(() => MainForm.instance != null && MainForm.instance.IsHandleCreated);
             Form = MainForm.instance;
-            WaitFor(() => Messages.Contains("Ansluten till Visma"));
+            WaitFor(() => !connect || Messages.Contains("Ansluten till Visma"));
         }
 
         // Starts with no saved login and period.

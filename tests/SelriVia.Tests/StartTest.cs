@@ -40,5 +40,15 @@ namespace SelriVia.Tests
                 Assert.True(answered && await connected);
             }
         }
+
+        [Fact]
+        public void ACompanyFolderWithoutVismaDataShowsVismasErrorAndStaysUnconnected()
+        {
+            using (App app = new App(Seed.NewFolder(), connect: false))
+            {
+                Assert.StartsWith("Företaget kunde inte öppnas", App.MessageBoxText(SolraZo.MainForm.MSG_ERROR));
+                Assert.False(app.Form.hasVismaConnection);
+            }
+        }
     }
 }
