@@ -50,7 +50,6 @@ XElement Out(XElement e)
 bool Marked(XElement e, string mark) => (string)e.Element(mark) == "1";
 string[] List(string value, char separator) => (value ?? "").Split(separator, StringSplitOptions.RemoveEmptyEntries);
 XElement FromJson(string name, JsonNode json, params string[] fields) => new XElement(name, fields.Select(f => new XElement(f, json?[f]?.ToString() ?? "")));
-int NextId(XElement company, string kind) => company.Elements(kind).Select(e => (int)e.Element("id")).DefaultIfEmpty(0).Max() + 1;
 // The country ids of ExportCustomerUpdater.getCountryId; the others are left to Visma's default, SE.
 var countryCodes = new Dictionary<string, string> { ["1045"] = "DK", ["1047"] = "NO", ["1049"] = "DE" };
 
@@ -114,8 +113,9 @@ app.Run(async context =>
                 Document("invoice", id)?.SetElementValue("exported", "1");
             foreach (string[] pair in List(Form("exportedVendorinvoiceIds"), ';').Select(p => p.Split(':')))
             {
-                Document("vendorinvoice", pair[0])?.SetElementValue("exported", "1");
-                Document("vendorinvoice", pair[0])?.SetElementValue("bookkeepingId", pair[1]);
+                XElement vendorinvoice = Document("vendorinvoice", pair[0]);
+                vendorinvoice?.SetElementValue("exported", "1");
+                vendorinvoice?.SetElementValue("bookkeepingId", pair[1]);
             }
             foreach (string[] payment in List(Form("paidInvoiceIds"), ';').Select(p => p.Split(':')))
             {
@@ -165,7 +165,7 @@ app.Run(async context =>
         // Adds a customer or supplier with a new id.
         string Add(string kind, XElement added)
         {
-            int id = NextId(company, kind);
+            int id = company.Elements(kind).Select(e => (int)e.Element("id")).DefaultIfEmpty(0).Max() + 1;
             added.AddFirst(new XElement("id", id));
             company.Add(added);
             Save();

@@ -51,13 +51,13 @@ namespace SelriVia.Tests
             WaitFor(() => !connect || Messages.Contains("Ansluten till Visma"));
         }
 
-        // Starts with no saved login and period.
-        public static App Fresh(string company = null)
+        // Starts with no saved login.
+        public static App Fresh()
         {
             Settings.Default.Username = "";
             Settings.Default.Password = "";
             Settings.Default.Save();
-            return new App(company);
+            return new App();
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 60)
@@ -167,14 +167,9 @@ namespace SelriVia.Tests
             return text;
         }
 
-        public bool Running
-        {
-            get { return !ended.IsSet; }
-        }
-
         public void Dispose()
         {
-            if (Running)
+            if (!ended.IsSet)
             {
                 On(() => Form.Close());
             }
