@@ -1,7 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -83,54 +82,21 @@ namespace SelriVia.Tests
             }
         }
 
-        // Closing the dialog ends the program through Application.Exit on the transfer's thread, which leaves
-        // Mono's Windows Forms unfit for a later start in the same domain: so each case runs in a domain of its own.
+        // Closing the dialog ends the program through Application.Exit on the transfer's thread, after which
+        // Mono's Windows Forms can't start the program again in the same process: each case runs in its own.
         [Theory]
         [InlineData("SyncButton")]
         [InlineData("syncPaymentsButton")]
         public void ANewVersionOnTheServerOpensTheUpdateDialogWhoseClosingEndsTheProgram(string button)
         {
-            AppDomain domain = AppDomain.CreateDomain(button, null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.SetData("button", button);
-                domain.DoCallBack(NewVersion);
-                Assert.Equal("Tillgänglig version: 1.24    Installerad version: 1.23", domain.GetData("versions"));
-                Assert.Equal(AdkNet4Wrapper.ADKErrors.ADK_E_NOT_OPEN, domain.GetData("adk"));
-                XElement visma = Visma.Load((string)domain.GetData("company"));
-                Assert.Empty(Visma.Table(visma, 103));
-                Assert.Null(Visma.Record(visma, 0, 0, "K5"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        static void NewVersion()
-        {
-            AppDomain domain = AppDomain.CurrentDomain;
-            using (new Server(data => data.Replace("<version>1.23</version>", "<version>1.24</version>")))
-            {
-                App app = App.Fresh();
-                domain.SetData("company", app.Company);
-                try
-                {
-                    app.LogIn();
-                    app.Start((string)domain.GetData("button"));
-                    Form update = null;
-                    App.WaitFor(() => (update = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Ny uppdatering")) != null);
-                    Label versionInfo = (Label)update.GetType().GetField("versionInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(update);
-                    domain.SetData("versions", update.Invoke((Func<string>)(() => versionInfo.Text)));
-                    update.Invoke((Action)update.Close);
-                    App.WaitFor(() => app.Form.IsDisposed, 10);
-                    domain.SetData("adk", AdkNet4Wrapper.Api.AdkFirst(AdkNet4Wrapper.Api.AdkCreateData(27)).lRc);
-                }
-                catch (Exception)
-                {
-                    app.Dispose();
-                }
-            }
+            Dictionary<string, string> result = Isolated.Run("new-version", button);
+            Assert.False(result.ContainsKey("error"), result.ContainsKey("error") ? result["error"] : null);
+            Assert.Equal("Tillgänglig version: 1.24    Installerad version: 1.23", result["versions"]);
+            Assert.Equal("True", result["closed"]);
+            Assert.Equal(AdkNet4Wrapper.ADKErrors.ADK_E_NOT_OPEN.ToString(), result["adk"]);
+            XElement visma = Visma.Load(result["company"]);
+            Assert.Empty(Visma.Table(visma, 103));
+            Assert.Null(Visma.Record(visma, 0, 0, "K5"));
         }
     }
 }
