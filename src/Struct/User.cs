@@ -19,10 +19,10 @@ namespace SolraZo.Struct {
 			XmlNode userId = xml.SelectSingleNode("//user/id/text()");
             if (userId != null) {				
 				id = userId.InnerText;
-				idExternal = xml.SelectSingleNode("//user/idExternal/text()").InnerText;
-				name = xml.SelectSingleNode("//user/name/text()").InnerText;
-				email = xml.SelectSingleNode("//user/email/text()").InnerText;
-				password = xml.SelectSingleNode("//user/password/text()").InnerText;
+				idExternal = xml.SelectSingleNode("//user/idExternal/text()")?.InnerText;
+				name = xml.SelectSingleNode("//user/name/text()")?.InnerText;
+				email = xml.SelectSingleNode("//user/email/text()")?.InnerText;
+				password = xml.SelectSingleNode("//user/password/text()")?.InnerText;
 			}
 		}
 	}

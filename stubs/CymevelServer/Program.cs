@@ -79,7 +79,7 @@ app.Run(async context =>
         XElement Document(string kind, string id) => company.Elements(kind).FirstOrDefault(d => (string)d.Element("id") == id);
         answer = path switch
         {
-            "Login" => db.Elements("user").Where(u => (string)u.Element("username") == Letters(Query("username")) && (string)u.Element("password") == Letters(Query("password")))
+            "Login" => db.Elements("user").Where(u => (string)u.Element("username") == Letters(Form("username")) && (string)u.Element("password") == Letters(Form("password")))
                 .Select(u => new XElement("user", Copy(u, "id", "idExternal", "name", "email").Elements(), new XElement("password", Hash(u)))).FirstOrDefault() ?? new XElement("user"),
             _ when user == null => 403,
             "GetCompany" => company == null ? new XElement("company") : Copy(company, "id", "name", "registrationNumber", "companysettingList"),

@@ -11,13 +11,15 @@ namespace SelriVia.Tests
             return app.On(() => app.Control<Button>("LoginButton").Text);
         }
 
+        // A password with characters that a URL gives a meaning to, and a user without an email address.
         [Fact]
         public void LoggingInEnablesTheTransferControlsThatTheCompanySettingsShow()
         {
-            using (new Server())
+            using (new Server(data => data.Replace("<password>Sommar2026</password>", "<password>Sol &amp; hav+#26</password>")
+                .Replace("<email>anna@byggservice.example</email>", "<email></email>")))
             using (App app = App.Fresh())
             {
-                app.LogIn();
+                app.LogIn("anna", "Sol & hav+#26");
                 app.WaitForMessage("Anna Åkesson är inloggad i Cymevel.");
                 App.WaitFor(() => app.Enabled("SyncButton"));
                 Assert.Equal("Logga ut", LoginButtonText(app));
@@ -91,6 +93,7 @@ namespace SelriVia.Tests
                     app.WaitForMessage("Anna Åkesson är inloggad i Cymevel.");
                 }
                 Settings.Default.Reload();
+                Assert.DoesNotContain("Sommar2026", Settings.Default.Password);
                 using (App app = new App())
                 {
                     app.WaitForMessage("Anna Åkesson är inloggad i Cymevel.");

@@ -11,6 +11,11 @@ using SolraZo.Struct;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Threading;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Collections.Specialized;
+using System.Security.Cryptography;
 
 namespace SolraZo
 {
@@ -98,6 +103,13 @@ namespace SolraZo
 
 			UsernameTextBox.Text = Settings.Default.Username;
 			PasswordTextBox.Text = Settings.Default.Password;
+            try
+            {
+                PasswordTextBox.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Settings.Default.Password), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+            }
 
             try
             {
@@ -345,9 +357,9 @@ namespace SolraZo
                 String passwordSafe = getReplacedCred(password);
 
 				// Get user data from Cymevel
-				String url = instance.getServerAddress() + "/Login?username=" + usernameSafe + "&password=" + passwordSafe + "&uncomp=1";
+				String url = instance.getServerAddress() + "/Login?uncomp=1";
 
-                doc.Load(url);
+                doc.Load(new MemoryStream(new WebClient().UploadValues(url, new NameValueCollection { { "username", usernameSafe }, { "password", passwordSafe } })));
 				
 				user = new Struct.User();
 				user.readXml(doc);
@@ -356,7 +368,7 @@ namespace SolraZo
 				{
 					// Store in Settings
                     Settings.Default.Username = username;
-                    Settings.Default.Password = password;
+                    Settings.Default.Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
                     Settings.Default.Save();
                     
 					log(user.name + " är inloggad i Cymevel.");
