@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -12,21 +13,30 @@ namespace SelriVia.Tests
             return string.Join(" ", fields.Select(f => (string)e.Element(f)));
         }
 
+        // The menu item waits for a login and for a running transfer; a failed transfer is shown and frees the buttons.
         [Fact]
         public void TheActiveAccountsOfVismasChartReachCymevel()
         {
-            using (Server server = new Server())
             using (App app = App.Fresh())
             {
-                app.LogIn();
-                App.WaitFor(() => app.Enabled("SyncButton"));
+                ToolStripMenuItem menu = app.Control<ToolStripMenuItem>("synkroniseraKontoplanToolStripMenuItem");
+                App.WaitFor(() => !app.On(() => menu.Enabled));
+                using (Server server = new Server())
+                {
+                    app.LogIn();
+                    App.WaitFor(() => app.Enabled("SyncButton"));
+                    Assert.False(app.On(() => { menu.PerformClick(); return menu.Enabled; }));
+                    Assert.Equal("Överföring klar!", app.Finish());
+                    Assert.Contains("Kontoplan synkroniserad!", app.Messages);
+                    XElement accounts = server.Company.Element("accountList");
+                    Assert.Equal(12, accounts.Elements("account").Count());
+                    Assert.Equal("1510 Kundfordringar", Line(accounts.Elements("account").First(), "number", "name"));
+                    Assert.DoesNotContain(accounts.Elements("account"), a => (string)a.Element("number") == "1999");
+                }
                 app.Menu("synkroniseraKontoplanToolStripMenuItem");
-                Assert.Equal("Överföring klar!", app.Finish());
-                Assert.Contains("Kontoplan synkroniserad!", app.Messages);
-                XElement accounts = server.Company.Element("accountList");
-                Assert.Equal(12, accounts.Elements("account").Count());
-                Assert.Equal("1510 Kundfordringar", Line(accounts.Elements("account").First(), "number", "name"));
-                Assert.DoesNotContain(accounts.Elements("account"), a => (string)a.Element("number") == "1999");
+                Assert.Equal("Överföring misslyckades!", app.Finish());
+                Assert.Contains("AccountUpdater.Sync", app.Messages);
+                Assert.True(app.Enabled("SyncButton"));
             }
         }
 

@@ -512,6 +512,9 @@ namespace SolraZo
                     this.customerInvoiceCheckbox.Enabled = enable;
                     this.vendorInvoiceCheckbox.Enabled = enable;
                     this.sendPaymentsCheckbox.Enabled = enable;
+                    synkroniseraKontoplanToolStripMenuItem.Enabled = enable;
+                    synkaKunderToolStripMenuItem.Enabled = enable;
+                    synkroniseraLeverantörerToolStripMenuItem.Enabled = enable;
                     if (user != null)
                     {
                         LoginButton.Enabled = enable;
@@ -752,11 +755,15 @@ namespace SolraZo
               
             }
 
-            else if (e.Error == null)
+            else
              {
+                 if (e.Error != null)
+                 {
+                     log(e.Error);
+                 }
                  this.progressBar1.Enabled = false;
                  this.progressBar1.Value = 0;
-                 this.progressLabel.Text = "Överföring klar!";
+                 this.progressLabel.Text = e.Error == null ? "Överföring klar!" : "Överföring misslyckades!";
                  this.exportCancelBtn.Enabled = false;
                  syncInProgress = false;
                  updateSyncButton();
