@@ -51,7 +51,7 @@ bool Marked(XElement e, string mark) => (string)e.Element(mark) == "1";
 string[] List(string value, char separator) => (value ?? "").Split(separator, StringSplitOptions.RemoveEmptyEntries);
 XElement FromJson(string name, JsonNode json, params string[] fields) => new XElement(name, fields.Select(f => new XElement(f, json?[f]?.ToString() ?? "")));
 // The country ids of ExportCustomerUpdater.getCountryId; the others are left to Visma's default, SE.
-var countryCodes = new Dictionary<string, string> { ["1045"] = "DK", ["1047"] = "NO", ["1049"] = "DE" };
+var countryCodes = new Dictionary<string, string> { ["1045"] = "DK", ["1046"] = "FI", ["1047"] = "NO", ["1049"] = "DE" };
 
 app.Run(async context =>
 {

@@ -71,8 +71,8 @@ namespace SelriVia.Tests
                 App.WaitFor(() => app.Enabled("SyncButton"));
                 app.Menu("synkroniseraLeverantörerToolStripMenuItem");
                 app.WaitForMessage("Leverantörer synkroniserade med Cymevel.");
-                Assert.Equal(new[] { "3 L2 Elgrossisten AB  12345-6 556444-5555 Kabelvägen 2 72130 Västerås" },
-                    server.Company.Elements("vendor").Skip(2).Select(v => Line(v, "id", "number", "name", "bankgiro", "plusgiro", "registrationNumber", "address", "zip", "city")));
+                Assert.Equal(new[] { "3 L2 Elgrossisten AB  12345-6 556444-5555 Kabelvägen 2 72130 Västerås 0" },
+                    server.Company.Elements("vendor").Skip(2).Select(v => Line(v, "id", "number", "name", "bankgiro", "plusgiro", "registrationNumber", "address", "zip", "city", "country")));
                 app.Menu("synkroniseraLeverantörerToolStripMenuItem");
                 app.WaitForMessage("Leverantörer synkroniserade med Cymevel.");
                 Assert.Equal(3, server.Company.Elements("vendor").Count());

@@ -125,7 +125,7 @@ namespace SolraZo.Updater
                         SelriVia.Struct.CustomerJson c = new SelriVia.Struct.CustomerJson();
                         c.id = 0;
                         c.company = int.Parse(MainForm.instance.company.id);
-                        c.reference = getString(pData, 0);
+                        c.reference = kundnummer;
                         c.name = getString(pData, 1);
                         c.registrationNumber = orgNr;
                         
@@ -263,7 +263,7 @@ namespace SolraZo.Updater
                 case "DK": countryId = 1045; break;
                 case "DE": countryId = 1049; break;
                 case "NO": countryId = 1047; break;
-                default: countryId = 1046; break;
+                case "FI": countryId = 1046; break;
             }
 
             return countryId;

@@ -123,8 +123,8 @@ namespace SolraZo.Updater
                             c.name = getString(pData, 1);
                             c.number = getString(pData, 0);
                             c.registrationNumber = getString(pData, 14);
-                            c.bankgiro = getString(pData, 17);
-                            c.plusgiro = getString(pData, 18);
+                            c.bankgiro = bankgiro;
+                            c.plusgiro = plusgiro;
 
                             c.address = getString(pData, 3);
                             string zipCode = getString(pData, 6);
@@ -208,7 +208,7 @@ namespace SolraZo.Updater
                 case "DK": countryId = 1045; break;
                 case "DE": countryId = 1049; break;
                 case "NO": countryId = 1047; break;
-                default: countryId = 1046; break;
+                case "FI": countryId = 1046; break;
             }
 
             return countryId;
