@@ -14,7 +14,8 @@ namespace SelriVia.Tests
 
             public Fetched()
             {
-                using (Server server = new Server())
+                // Cymevel may send whole amounts with decimals.
+                using (Server server = new Server(data => data.Replace("<price>1500</price><contactString>", "<price>1500.00</price><contactString>")))
                 using (App app = App.Fresh())
                 {
                     app.LogIn();

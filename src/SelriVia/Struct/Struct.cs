@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace SolraZo.Struct
 {
@@ -10,12 +11,12 @@ namespace SolraZo.Struct
             if (s.Length == 0) {
                 s = "0";
             }
-            return int.Parse(s.Replace(".0", ""));
+            return int.Parse(Regex.Replace(s, @"\.0+$", ""));
         }
 
         protected long ParseInt64(String s)
         {
-            return Int64.Parse(s.Replace(".0", ""));
+            return Int64.Parse(Regex.Replace(s, @"\.0+$", ""));
         }
         protected double ParseDouble(String s)
         {

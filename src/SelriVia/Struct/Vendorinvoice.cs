@@ -236,6 +236,8 @@ namespace SolraZo.Struct
                     catch (Exception e)
                     {
                         MainForm.log(e);
+                        Api.AdkDeleteStruct(pData);
+                        return false;
                     }
                     finally
                     {

@@ -355,6 +355,8 @@ namespace SolraZo.Struct {
                         }
                     } catch (Exception e) {
                         MainForm.log(e);
+                        Api.AdkDeleteStruct(pData);
+                        return false;
                     } finally {
                         currentVismaRow++;
                     }
@@ -438,9 +440,9 @@ namespace SolraZo.Struct {
         }
 
         public Boolean exportPayments() {
-            var response = true;
+            var response = validate();
 
-            if (validate()) {
+            if (response) {
                 Api.ADKERROR err;
                 var startrow = Api.AdkCreateData((int)ImportExportStructures.ADK_OLOFI_PIECE_INFO);
                 err = Api.AdkSetDouble(startrow, 1, number); //Fakturanummer
@@ -605,8 +607,10 @@ namespace SolraZo.Struct {
                                 (int)
                                 ImportExportStructureLenghts
                                     .ADK_OLIDI_SIZE_CONTACTSOCIALSECURITYNUMBER);
+                            double invoiceNumberOld = 0;
+                            Api.AdkGetDouble(oldPData2, 0, ref invoiceNumberOld);
 
-                            if (invoicerotdistribution.contactSocialSecurityNumber.Replace("-", "") == ssn) {
+                            if (invoiceNumberOld == number && invoicerotdistribution.contactSocialSecurityNumber.Replace("-", "") == ssn) {
                                 customerExists = true;
                                 break;
                             }
