@@ -74,8 +74,8 @@ namespace SolraZo.Struct {
 		
 		private string getSignature() {
 			string sign = "";
-			if (firstName.Length > 0) { sign += firstName.Substring(0,1); }
-			if (lastName.Length > 0) { sign += lastName.Substring(0,1); }
+			if (firstName != null && firstName.Length > 0) { sign += firstName.Substring(0,1); }
+			if (lastName != null && lastName.Length > 0) { sign += lastName.Substring(0,1); }
 			return sign;
 		}
 		
@@ -104,8 +104,8 @@ namespace SolraZo.Struct {
 
 				c = Api.AdkSetStr(pData, 11, ref address0);
 				VismaUtil.checkError(c, "address0", address0 ?? "");
-				string a2 = address1.Trim();
-				if (address2.Length > 0) {
+				string a2 = (address1 ?? "").Trim();
+				if (address2 != null && address2.Length > 0) {
 					a2 += ", "+address2;
 				}
 				c = Api.AdkSetStr(pData, 12, ref a2);
