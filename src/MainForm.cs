@@ -468,7 +468,7 @@ namespace SolraZo
                 }
                 else
                 {
-                    int newData = Api.AdkCreateData(27);
+                    int newData = Api.AdkCreateData(VismaUtil.ADK_DB_COMPANY);
                     err = Api.AdkFirst(newData);
 
                     companyName = new string(' ', 50);

@@ -304,7 +304,7 @@ namespace SolraZo.Struct {
                             VismaUtil.checkError(err, "ir.rot", invoiceRow.rot + "");
 
                             try {
-                                if (invoiceRow.unitObj != null && invoiceRow.unitObj.id != null && int.Parse(invoiceRow.unitObj.id) == 2) {
+                                if (invoiceRow.unitObj != null && invoiceRow.unitObj.id != null && int.Parse(invoiceRow.unitObj.id) == Unit.HOUR_WORK_ID) {
                                     var roundedQuantity = Math.Round(invoiceRow.quantity, 0, MidpointRounding.AwayFromZero);
                                     err = Api.AdkSetDouble(row, (int)ImportExportFields.ADK_OOI_ROW_HOUSEWORK_USED_TIME, roundedQuantity);
                                     VismaUtil.checkError(err, "ir.quantity", invoiceRow.quantity + "");
@@ -368,7 +368,7 @@ namespace SolraZo.Struct {
                 err = Api.AdkAdd(pData);
 
 
-                if (err.lRc == 1014) {
+                if (err.lRc == ADKErrors.ADK_E_NOT_UNIQUE) {
                     MainForm.log("Kundfaktura " + number + " är redan inlagd. Återrapporterar detta till Cymevel.");
                     response = true;
                 } else {

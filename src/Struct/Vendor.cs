@@ -9,11 +9,11 @@ namespace SolraZo.Struct
 {
     public class Vendor : Struct
     {
-        private const int ADK_DB_SUPPLIER = 12;
-        private const int ADK_SUPPLIER_NUMBER = 0;
-        private const int ADK_SUPPLIER_NAME = 1;
-        private const int ADK_SUPPLIER_BANK_GIRO = 17;
-        private const int ADK_SUPPLIER_POST_GIRO = 18;
+        public const int ADK_DB_SUPPLIER = 12;
+        public const int ADK_SUPPLIER_NUMBER = 0;
+        public const int ADK_SUPPLIER_NAME = 1;
+        public const int ADK_SUPPLIER_BANK_GIRO = 17;
+        public const int ADK_SUPPLIER_POST_GIRO = 18;
 
         public String id;
         public String number;

@@ -1,5 +1,6 @@
 using AdkNet4Wrapper;
 using SelriVia.Struct;
+using SolraZo.Struct;
 using SolraZo.Utils;
 using System;
 using System.Collections.Generic;
@@ -89,7 +90,7 @@ namespace SolraZo.Updater
             rc = Api.AdkFind(pData);
             while (rc.lRc == 0)
             {
-                string kundnummer = getString(pData, 0);
+                string kundnummer = getString(pData, (int)CustomerAttributes.number);
                 kundnummer = kundnummer.Trim();
                 
                 int inactive = getBool(pData, 112);
@@ -97,7 +98,7 @@ namespace SolraZo.Updater
                 if (kundnummer != null && kundnummer != "" && inactive != 1) 
                 {
                     int type = 0;
-                    string orgNr = getString(pData, 25);
+                    string orgNr = getString(pData, (int)CustomerAttributes.registrationNumber);
                     if (orgNr != null) {
                         if (orgNr.Length >= 12 && (orgNr.StartsWith("19") || orgNr.StartsWith("20"))) {
                             orgNr = orgNr.Substring(2);
@@ -126,27 +127,27 @@ namespace SolraZo.Updater
                         c.id = 0;
                         c.company = int.Parse(MainForm.instance.company.id);
                         c.reference = kundnummer;
-                        c.name = getString(pData, 1);
+                        c.name = getString(pData, (int)CustomerAttributes.name);
                         c.registrationNumber = orgNr;
                         
                         var delInvoiceAddress = new SelriVia.Struct.AddressJson();
                         
-                        delInvoiceAddress.address = getString(pData, 3);
-                        string zipCode = getString(pData, 6);
+                        delInvoiceAddress.address = getString(pData, (int)CustomerAttributes.address);
+                        string zipCode = getString(pData, (int)CustomerAttributes.zip);
                         if (zipCode != null) {
                             zipCode = zipCode.Replace(" ", "");
                         }
                         delInvoiceAddress.zip = zipCode;
-                        delInvoiceAddress.city = getString(pData, 7);
-                        string countryCode = getString(pData, 70);
+                        delInvoiceAddress.city = getString(pData, (int)CustomerAttributes.city);
+                        string countryCode = getString(pData, (int)CustomerAttributes.countryCodeUpper);
                         delInvoiceAddress.country = getCountryId(countryCode);
                         c.invoiceAddressObject = delInvoiceAddress;
 
-                        c.phone0 = getString(pData, 9);
-                        c.phone1 = getString(pData, 10);
-                        c.email = getString(pData, 62);
-                        c.vatNumber = getString(pData, 59);
-                        c.note = getString(pData, 91);
+                        c.phone0 = getString(pData, (int)CustomerAttributes.phone0);
+                        c.phone1 = getString(pData, (int)CustomerAttributes.phone1);
+                        c.email = getString(pData, (int)CustomerAttributes.email);
+                        c.vatNumber = getString(pData, (int)CustomerAttributes.vatNumber);
+                        c.note = getString(pData, (int)CustomerAttributes.note);
                         c.paymentTerms = 30;
                         c.reversedVat = false;
                         c.active = true;

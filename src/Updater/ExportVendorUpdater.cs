@@ -86,14 +86,14 @@ namespace SolraZo.Updater
         private void synchVendors(List<Vendor> vendors)
         {
             Api.ADKERROR rc;
-            int pData = Api.AdkCreateData(12);
+            int pData = Api.AdkCreateData(Vendor.ADK_DB_SUPPLIER);
             rc = Api.AdkFind(pData);
             while (rc.lRc == 0)
             {
-                string bankgiro = getString(pData, 17);
+                string bankgiro = getString(pData, Vendor.ADK_SUPPLIER_BANK_GIRO);
                 bankgiro = bankgiro.Trim();
 
-                string plusgiro = getString(pData, 18);
+                string plusgiro = getString(pData, Vendor.ADK_SUPPLIER_POST_GIRO);
                 plusgiro = plusgiro.Trim();
 
                 int inactive = getBool(pData, 57);
@@ -120,8 +120,8 @@ namespace SolraZo.Updater
                             SelriVia.Struct.VendorJson c = new SelriVia.Struct.VendorJson();
                             c.id = 0;
                             c.company = int.Parse(MainForm.instance.company.id);
-                            c.name = getString(pData, 1);
-                            c.number = getString(pData, 0);
+                            c.name = getString(pData, Vendor.ADK_SUPPLIER_NAME);
+                            c.number = getString(pData, Vendor.ADK_SUPPLIER_NUMBER);
                             c.registrationNumber = getString(pData, 14);
                             c.bankgiro = bankgiro;
                             c.plusgiro = plusgiro;

@@ -6,7 +6,7 @@ namespace SolraZo.Utils
 {
     public class VismaUtil
     {
-        private const int ADK_DB_COMPANY = 27;
+        public const int ADK_DB_COMPANY = 27;
         private const int ADK_COMPANY_VARIANT = 40;
 
         // The folder of the program, where AdkNet4Wrapper.dll is installed beside it.
