@@ -276,9 +276,7 @@ namespace SolraZo
 
         public void logWarning(string warning)
         {
-            String timeStr;
-            DateTime now = DateTime.Now;
-            timeStr = now.ToString("yyyy-MM-dd HH:mm:ss");
+            String timeStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             internalWarningLog += timeStr + ":   " + warning + "\r\n";
         }
 

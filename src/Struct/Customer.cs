@@ -51,8 +51,7 @@ namespace SolraZo.Struct
         {
             foreach (XmlNode node in xml.ChildNodes)
             {
-                string cmp = node.Name;
-                switch (cmp)
+                switch (node.Name)
                 {
                     case "id":
                         id = node.InnerText;

@@ -68,8 +68,7 @@ namespace SolraZo.Struct {
 		}
 		
 		private bool validate() {
-			bool valide = true;
-			return valide;
+			return true;
 		}
 		
 		private string getSignature() {

@@ -46,8 +46,7 @@ namespace SolraZo.Struct {
 
         public void readXml(XmlNode xml) {
             foreach (XmlNode node in xml.ChildNodes) {
-                var nodeName = node.Name;
-                switch (nodeName) {
+                switch (node.Name) {
                     case "id":
                         id = node.InnerText;
                         break;

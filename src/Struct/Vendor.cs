@@ -57,8 +57,7 @@ namespace SolraZo.Struct
 
         public bool validate()
         {
-            bool valid = true;
-            return valid;
+            return true;
         }
 
         public bool export()

@@ -216,7 +216,7 @@ namespace SolraZo.Updater
             var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
+                streamReader.ReadToEnd();
             }
         }
 

@@ -272,7 +272,7 @@ namespace SolraZo.Updater
                                                 "&registrationNumber=" + MainForm.instance.companyRegistrationNumber + 
                                                 "&fromDate=" + MainForm.instance.getFromDate() + 
                                                 "&toDate=" + MainForm.instance.getToDate() + 
-                                                "&uncomp=1&vismaVersion=" + Program.INSTALLED_VISMA_VERSION.ToString().Replace(",", ".") +
+                                                "&uncomp=1&vismaVersion=" + Program.INSTALLED_VISMA_VERSION.Replace(",", ".") +
                                                 "&programVersion=" + Program.getProgramVersion();
 
                                         String vendorinvoiceData = "";

@@ -203,7 +203,7 @@ namespace SolraZo.Updater
             string url = null;
             try
             {
-                MainForm.log("" +
+                MainForm.log(
                     "\nLaddar information från Cymevel fr.o.m. " + MainForm.instance.getFromDate() +
                     " t.o.m. " + MainForm.instance.getToDate() + ".");
 
@@ -213,7 +213,7 @@ namespace SolraZo.Updater
                         MainForm.instance.user.password.Substring(0, 7) +
                     "&registrationNumber=" + MainForm.instance.companyRegistrationNumber + "&fromDate=" +
                     MainForm.instance.getFromDate() + "&toDate=" + MainForm.instance.getToDate() + "&uncomp=1" +
-                        "&vismaVersion="+Program.INSTALLED_VISMA_VERSION.ToString().Replace(",",".") +
+                        "&vismaVersion="+Program.INSTALLED_VISMA_VERSION.Replace(",",".") +
                         "&programVersion=" + Program.getProgramVersion() +
                         "&logText=" + Uri.EscapeDataString(MainForm.instance.MessageTextBox.Text);
                     
@@ -530,7 +530,7 @@ namespace SolraZo.Updater
                 "business/UpdateVismaExport?s=" + DateTime.Now.Ticks + "&uid=" + MainForm.instance.user.idExternal + "&cert=" +
                          MainForm.instance.user.password.Substring(0, 7) +
                      "&registrationNumber=" + MainForm.instance.companyRegistrationNumber  + "&uncomp=1" +
-                     "&vismaVersion=" + Program.INSTALLED_VISMA_VERSION.ToString().Replace(",", ".") +
+                     "&vismaVersion=" + Program.INSTALLED_VISMA_VERSION.Replace(",", ".") +
                      "&programVersion=" + Program.getProgramVersion();
 
             string postData = "exportedInvoiceIds=" + exportedInvoiceIds +
@@ -553,12 +553,11 @@ namespace SolraZo.Updater
 
             MainForm.instance.clearWarnings();
 
-            WebResponse wr = (WebResponse)req.GetResponse();
+            WebResponse wr = req.GetResponse();
             rstr = wr.GetResponseStream();
             StreamReader rstrr = new StreamReader(rstr);
             XmlDocument responsdDoc = new XmlDocument();
             responsdDoc.Load(rstrr);
-            XmlElement root = responsdDoc.DocumentElement;
             try
             {
                 if (int.Parse(responsdDoc.SelectSingleNode("//response/text()").InnerText) != 1)

@@ -189,7 +189,7 @@ namespace SolraZo.Updater
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
-            String strResponse = reader.ReadToEnd();
+            reader.ReadToEnd();
             response.Close();
 
             MainForm.log("Kontoplan synkroniserad!");

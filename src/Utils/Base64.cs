@@ -7,8 +7,7 @@ namespace SolraZo.Utils
         public static string Encode64String(string toEncode)
         {
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
-            string returnValue = System.Convert.ToBase64String(bytes);
-            return returnValue;
+            return System.Convert.ToBase64String(bytes);
         }
     }
 }

@@ -43,9 +43,7 @@ namespace SolraZo.Utils
 
         public static long ConvertFromUnixToJulian(long time)
         {
-            DateTime tim = ConvertFromUnixToDateTime(time);
-
-            return ConvertToJulian(tim);
+            return ConvertToJulian(ConvertFromUnixToDateTime(time));
         }
 
         public static string formatDate(DateTime dt)
