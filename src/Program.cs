@@ -27,8 +27,8 @@ namespace SolraZo
 
         public static string getVismaAdkVersion()
         {            
-            System.Reflection.Assembly a = System.Reflection.Assembly.LoadFrom(VISMA_ADK_NET_WRAPPER_PATH);
-            Version version = a.GetName().Version;
+            System.Reflection.Assembly adkWrapper = System.Reflection.Assembly.LoadFrom(VISMA_ADK_NET_WRAPPER_PATH);
+            Version version = adkWrapper.GetName().Version;
 
             string versionString = version.Major + "." + version.Minor;
             if (version.Build > 0)
@@ -116,33 +116,33 @@ namespace SolraZo
 
             for (int i = xmlDoc.DocumentElement.ChildNodes.Count - 1; i >= 0; i--)
             {
-                XmlNode xxml = xmlDoc.DocumentElement.ChildNodes[i];
-                XmlAttribute xml = xxml.Attributes["Path"];
-                if (xml != null)
+                XmlNode menuItem = xmlDoc.DocumentElement.ChildNodes[i];
+                XmlAttribute menuPath = menuItem.Attributes["Path"];
+                if (menuPath != null)
                 {
-                    string p = xml.InnerText;
+                    string p = menuPath.InnerText;
                     if (p.ToLower().Contains("cymevel"))
                     {
-                        xxml.ParentNode.RemoveChild(xxml);
+                        menuItem.ParentNode.RemoveChild(menuItem);
                     }
                 }
             }
 
-            XmlNode xml2 = xmlDoc.CreateNode(XmlNodeType.Element, "MenuItem", null);
-            XmlAttribute atr0 = xmlDoc.CreateAttribute("", "Path", null);
-            atr0.Value = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) + "\\Programs\\Cymevel AB\\SelriVia - Setup.appref-ms";
-            xml2.Attributes.Append(atr0);
+            XmlNode newMenuItem = xmlDoc.CreateNode(XmlNodeType.Element, "MenuItem", null);
+            XmlAttribute pathAttribute = xmlDoc.CreateAttribute("", "Path", null);
+            pathAttribute.Value = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) + "\\Programs\\Cymevel AB\\SelriVia - Setup.appref-ms";
+            newMenuItem.Attributes.Append(pathAttribute);
 
-            XmlAttribute atr1 = xmlDoc.CreateAttribute("", "Parameters", null);
-            atr1.Value = "%F %G";
-            xml2.Attributes.Append(atr1);
+            XmlAttribute parametersAttribute = xmlDoc.CreateAttribute("", "Parameters", null);
+            parametersAttribute.Value = "%F %G";
+            newMenuItem.Attributes.Append(parametersAttribute);
 
-            XmlAttribute atr2 = xmlDoc.CreateAttribute("", "Description", null);
-            atr2.Value = "SelriVia";
-            xml2.Attributes.Append(atr2);
+            XmlAttribute descriptionAttribute = xmlDoc.CreateAttribute("", "Description", null);
+            descriptionAttribute.Value = "SelriVia";
+            newMenuItem.Attributes.Append(descriptionAttribute);
 
-            xml2.InnerText = "SelriVia";
-            xmlDoc.DocumentElement.AppendChild(xml2);
+            newMenuItem.InnerText = "SelriVia";
+            xmlDoc.DocumentElement.AppendChild(newMenuItem);
             xmlDoc.Save(VismaUtil.GetCommonFiles() + "\\DynamicMenu.xml");
         }
 

@@ -187,8 +187,8 @@ namespace SolraZo.Struct {
                 err = Api.AdkSetDouble(pData, (int)ImportExportFields.ADK_OOI_HEAD_PIECE_NUMBER, number);
                 VismaUtil.checkError(err, "number", number + "");
 
-                Int64 snu = DateUtil.ConvertFromUnixToJulian(invoiceDate);
-                err = Api.AdkSetDate(pData, (int)ImportExportFields.ADK_OOI_HEAD_PIECE_DATE, Convert.ToInt32(snu));
+                Int64 invoiceDateJulian = DateUtil.ConvertFromUnixToJulian(invoiceDate);
+                err = Api.AdkSetDate(pData, (int)ImportExportFields.ADK_OOI_HEAD_PIECE_DATE, Convert.ToInt32(invoiceDateJulian));
                 VismaUtil.checkError(err, "invoiceDate", invoiceDate + "");
 
                 try {
@@ -199,8 +199,8 @@ namespace SolraZo.Struct {
                     MainForm.log("Unable to set payment terms. value=" + paymentTerms);
                 }
 
-                Int64 snu1 = DateUtil.ConvertFromUnixToJulian(dueDate);
-                err = Api.AdkSetDate(pData, (int)ImportExportFields.ADK_OOI_HEAD_DUE_DATE, Convert.ToInt32(snu1));
+                Int64 dueDateJulian = DateUtil.ConvertFromUnixToJulian(dueDate);
+                err = Api.AdkSetDate(pData, (int)ImportExportFields.ADK_OOI_HEAD_DUE_DATE, Convert.ToInt32(dueDateJulian));
                 VismaUtil.checkError(err, "dueDate", dueDate + "");
 
                 err = Api.AdkSetStr(pData, (int)ImportExportFields.ADK_OOI_HEAD_CODE_TYPE, ref typeShortName);
@@ -446,8 +446,8 @@ namespace SolraZo.Struct {
                 var startrow = Api.AdkCreateData((int)ImportExportStructures.ADK_OLOFI_PIECE_INFO);
                 err = Api.AdkSetDouble(startrow, 1, number); //Fakturanummer
                 VismaUtil.checkError(err, "number", number + "");
-                Int64 snu = DateUtil.ConvertFromUnixToJulian(paymentDate);
-                err = Api.AdkSetDate(startrow, 2, Convert.ToInt32(snu));
+                Int64 paymentDateJulian = DateUtil.ConvertFromUnixToJulian(paymentDate);
+                err = Api.AdkSetDate(startrow, 2, Convert.ToInt32(paymentDateJulian));
                 VismaUtil.checkError(err, "paymentDate", paymentDate + "");
                 var paymentMethod = "BG";
                 err = Api.AdkSetStr(startrow, 11, ref paymentMethod);

@@ -130,18 +130,18 @@ namespace SolraZo.Updater
                         c.name = getString(pData, (int)CustomerAttributes.name);
                         c.registrationNumber = orgNr;
                         
-                        var delInvoiceAddress = new SelriVia.Struct.AddressJson();
+                        var invoiceAddress = new SelriVia.Struct.AddressJson();
                         
-                        delInvoiceAddress.address = getString(pData, (int)CustomerAttributes.address);
+                        invoiceAddress.address = getString(pData, (int)CustomerAttributes.address);
                         string zipCode = getString(pData, (int)CustomerAttributes.zip);
                         if (zipCode != null) {
                             zipCode = zipCode.Replace(" ", "");
                         }
-                        delInvoiceAddress.zip = zipCode;
-                        delInvoiceAddress.city = getString(pData, (int)CustomerAttributes.city);
+                        invoiceAddress.zip = zipCode;
+                        invoiceAddress.city = getString(pData, (int)CustomerAttributes.city);
                         string countryCode = getString(pData, (int)CustomerAttributes.countryCodeUpper);
-                        delInvoiceAddress.country = getCountryId(countryCode);
-                        c.invoiceAddressObject = delInvoiceAddress;
+                        invoiceAddress.country = getCountryId(countryCode);
+                        c.invoiceAddressObject = invoiceAddress;
 
                         c.phone0 = getString(pData, (int)CustomerAttributes.phone0);
                         c.phone1 = getString(pData, (int)CustomerAttributes.phone1);
@@ -155,18 +155,18 @@ namespace SolraZo.Updater
                         c.insightCode = generateInsightCode(rnd);
 
                         // cont pers handled here
-                        string cp = getString(pData, 22);
-                        if (cp != null && cp != "")
+                        string contactPerson = getString(pData, 22);
+                        if (contactPerson != null && contactPerson != "")
                         {
                             var customerContactList = new List<SelriVia.Struct.CustomercontactJson>();
                             char[] delimiters = new char[]{ ' ' };
-                            string[] nameParts = cp.Split(delimiters);
+                            string[] nameParts = contactPerson.Split(delimiters);
                             if (nameParts.Length >= 2)
                             {
-                                var cont = new SelriVia.Struct.CustomercontactJson();
-                                cont.firstName = nameParts[0];
-                                cont.lastName = nameParts[1];
-                                customerContactList.Add(cont);
+                                var contact = new SelriVia.Struct.CustomercontactJson();
+                                contact.firstName = nameParts[0];
+                                contact.lastName = nameParts[1];
+                                customerContactList.Add(contact);
 
                                 c.contactList = customerContactList;
                             }
@@ -206,9 +206,9 @@ namespace SolraZo.Updater
                 memStream.Position = 0;
 
                 var sr = new System.IO.StreamReader(memStream);
-                var myStr = sr.ReadToEnd();
+                var json = sr.ReadToEnd();
 
-                streamWriter.Write(myStr);
+                streamWriter.Write(json);
                 streamWriter.Flush();
                 streamWriter.Close();
             }

@@ -31,15 +31,15 @@ namespace SolraZo.Updater
 
                 List<Vendor> alreadyExportedVendors = new List<Vendor>();
 
-                DataContractJsonSerializer customerSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorListJson));
+                DataContractJsonSerializer vendorSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorListJson));
                 using (MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(result)))
                 {
-                    SelriVia.Struct.VendorListJson customerList = (SelriVia.Struct.VendorListJson)customerSerializer.ReadObject(ms);
+                    SelriVia.Struct.VendorListJson vendorList = (SelriVia.Struct.VendorListJson)vendorSerializer.ReadObject(ms);
 
-                    foreach (VendorList customerJson in customerList.vendorList)
+                    foreach (VendorList vendorJson in vendorList.vendorList)
                     {
-                        string bankgiro = customerJson.bankgiro;
-                        string plusgiro = customerJson.plusgiro;
+                        string bankgiro = vendorJson.bankgiro;
+                        string plusgiro = vendorJson.plusgiro;
                         if ((bankgiro != null && bankgiro != "") || (plusgiro != null && plusgiro != ""))
                         {
                             Vendor v = new Vendor();
@@ -117,40 +117,40 @@ namespace SolraZo.Updater
                         //if not in list => export to Cymevel
                         if (alreadyExported == false)
                         {
-                            SelriVia.Struct.VendorJson c = new SelriVia.Struct.VendorJson();
-                            c.id = 0;
-                            c.company = int.Parse(MainForm.instance.company.id);
-                            c.name = getString(pData, Vendor.ADK_SUPPLIER_NAME);
-                            c.number = getString(pData, Vendor.ADK_SUPPLIER_NUMBER);
-                            c.registrationNumber = getString(pData, 14);
-                            c.bankgiro = bankgiro;
-                            c.plusgiro = plusgiro;
+                            SelriVia.Struct.VendorJson vendor = new SelriVia.Struct.VendorJson();
+                            vendor.id = 0;
+                            vendor.company = int.Parse(MainForm.instance.company.id);
+                            vendor.name = getString(pData, Vendor.ADK_SUPPLIER_NAME);
+                            vendor.number = getString(pData, Vendor.ADK_SUPPLIER_NUMBER);
+                            vendor.registrationNumber = getString(pData, 14);
+                            vendor.bankgiro = bankgiro;
+                            vendor.plusgiro = plusgiro;
 
-                            c.address = getString(pData, 3);
+                            vendor.address = getString(pData, 3);
                             string zipCode = getString(pData, 6);
                             int zip = 0;
                             if (zipCode != null) {
                                 zipCode = zipCode.Replace(" ", "");
                                 if (Int32.TryParse(zipCode, out zip)) {
-                                    c.zip = zip;
+                                    vendor.zip = zip;
                                 }
                             }
-                            c.city = getString(pData, 7);
+                            vendor.city = getString(pData, 7);
 
                             string countryCode = getString(pData, 8);
-                            c.country = getCountryId(countryCode);
+                            vendor.country = getCountryId(countryCode);
                             
-                            c.phone0 = getString(pData, 9);
-                            c.phone1 = getString(pData, 10);
-                            c.email = getString(pData, 43);
-                            c.note = getString(pData, 50);
-                            c.paymentTerms = 30;
+                            vendor.phone0 = getString(pData, 9);
+                            vendor.phone1 = getString(pData, 10);
+                            vendor.email = getString(pData, 43);
+                            vendor.note = getString(pData, 50);
+                            vendor.paymentTerms = 30;
 
-                            c.active = true;
+                            vendor.active = true;
 
-                            MainForm.log("Skickar leverantör till Cymevel: " + c.name + ", " + c.bankgiro + ", " + c.plusgiro);
+                            MainForm.log("Skickar leverantör till Cymevel: " + vendor.name + ", " + vendor.bankgiro + ", " + vendor.plusgiro);
 
-                            sendVendorToCymevel(c);
+                            sendVendorToCymevel(vendor);
                         }
 
                     }
@@ -174,15 +174,15 @@ namespace SolraZo.Updater
             using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
             {
                 var memStream = new System.IO.MemoryStream();
-                DataContractJsonSerializer customerSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorJson));
-                customerSerializer.WriteObject(memStream, v);
+                DataContractJsonSerializer vendorSerializer = new DataContractJsonSerializer(typeof(SelriVia.Struct.VendorJson));
+                vendorSerializer.WriteObject(memStream, v);
 
                 memStream.Position = 0;
 
                 var sr = new System.IO.StreamReader(memStream);
-                var myStr = sr.ReadToEnd();
+                var json = sr.ReadToEnd();
 
-                streamWriter.Write(myStr);
+                streamWriter.Write(json);
                 streamWriter.Flush();
                 streamWriter.Close();
             }

@@ -157,14 +157,14 @@ namespace SolraZo.Updater
 
                                 for (int j = 0; j < nrInvoiceLines; j++)
                                 {
-                                    int invLeKey = 0;
-                                    error = Api.AdkGetData(pData, ADK_SUP_INV_HEAD_ROWS, j, ref invLeKey);
+                                    int pDataRow = 0;
+                                    error = Api.AdkGetData(pData, ADK_SUP_INV_HEAD_ROWS, j, ref pDataRow);
                                     VismaUtil.checkError(error, "pDataRow", "");
 
-                                    String name = getString(invLeKey, ADK_SUP_INV_LINE_TEXT_LINE_1);
+                                    String name = getString(pDataRow, ADK_SUP_INV_LINE_TEXT_LINE_1);
                                     if (name != "Total" && name != "Moms")
                                     {
-                                        String projectNumber = getString(invLeKey, ADK_SUP_INV_LINE_PROJNO);
+                                        String projectNumber = getString(pDataRow, ADK_SUP_INV_LINE_PROJNO);
                                         if (projectNumber != null && projectNumber.Length > 0 && Struct.Project.isFromCymevel(projectNumber))
                                         {
                                             usedForProject = true;
@@ -241,23 +241,23 @@ namespace SolraZo.Updater
                                     {
                                         String rowPrefix = "&row" + row;
 
-                                        int invLeKey = 0;
-                                        error = Api.AdkGetData(pData, ADK_SUP_INV_HEAD_ROWS, j, ref invLeKey);
+                                        int pDataRow = 0;
+                                        error = Api.AdkGetData(pData, ADK_SUP_INV_HEAD_ROWS, j, ref pDataRow);
                                         VismaUtil.checkError(error, "pDataRow", "");
 
-                                        String name = getString(invLeKey, ADK_SUP_INV_LINE_TEXT_LINE_1);
+                                        String name = getString(pDataRow, ADK_SUP_INV_LINE_TEXT_LINE_1);
                                         if (name != "Total" && name != "Moms")
                                         {
-                                            String projectNumber = getString(invLeKey, ADK_SUP_INV_LINE_PROJNO);
+                                            String projectNumber = getString(pDataRow, ADK_SUP_INV_LINE_PROJNO);
                                             if (projectNumber != null && projectNumber.Length > 0 && Struct.Project.isFromCymevel(projectNumber))
                                             {
                                                 usedForProject = true;
                                             }
 
-                                            invoiceLineData += rowPrefix + "AccountNumber=" + Uri.EscapeDataString(getString(invLeKey, ADK_SUP_INV_LINE_ACCOUNT));
+                                            invoiceLineData += rowPrefix + "AccountNumber=" + Uri.EscapeDataString(getString(pDataRow, ADK_SUP_INV_LINE_ACCOUNT));
                                             invoiceLineData += rowPrefix + "ProjectNumber=" + Uri.EscapeDataString(projectNumber);
                                             invoiceLineData += rowPrefix + "Name=" + Uri.EscapeDataString(name);
-                                            invoiceLineData += rowPrefix + "Price=" + VismaUtil.getDouble(invLeKey, ADK_SUP_INV_LINE_COST_PER_PIECE);
+                                            invoiceLineData += rowPrefix + "Price=" + VismaUtil.getDouble(pDataRow, ADK_SUP_INV_LINE_COST_PER_PIECE);
 
                                             row++;
                                         }

@@ -207,7 +207,7 @@ namespace SolraZo.Updater
                     "\nLaddar information från Cymevel fr.o.m. " + MainForm.instance.getFromDate() +
                     " t.o.m. " + MainForm.instance.getToDate() + ".");
 
-                XmlDocument responsdDoc = new XmlDocument();
+                XmlDocument responseDoc = new XmlDocument();
                 url = MainForm.instance.getServerAddress() + "business/GetVismaExport?s=" + DateTime.Now.Ticks + "&uid=" + 
                         MainForm.instance.user.idExternal + "&cert=" +
                         MainForm.instance.user.password.Substring(0, 7) +
@@ -234,7 +234,7 @@ namespace SolraZo.Updater
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
                 
-                responsdDoc.Load(url);
+                responseDoc.Load(url);
 
                 stopwatch.Stop();
                 if (Program.DEBUG_LOG)
@@ -242,7 +242,7 @@ namespace SolraZo.Updater
                     MainForm.log("GetVismaExport call elapsed time=" + stopwatch.Elapsed);
                 }
 
-                XmlElement root = responsdDoc.DocumentElement;
+                XmlElement root = responseDoc.DocumentElement;
                 XmlNodeList cn = root.ChildNodes;
                 Hashtable hCustomer = new Hashtable();
                 Hashtable hInvoice = new Hashtable();
@@ -291,8 +291,8 @@ namespace SolraZo.Updater
                         case "invoicerow":
                             Invoicerow r = new Invoicerow();
                             r.readXml(child);
-                            Invoice i2 = (Invoice)hInvoice[r.invoice];
-                            i2.rowList.Add(r);
+                            Invoice rowInvoice = (Invoice)hInvoice[r.invoice];
+                            rowInvoice.rowList.Add(r);
                             break;
                         case "vendor":
                             Vendor v = new Vendor();
@@ -307,8 +307,8 @@ namespace SolraZo.Updater
                         case "vendorinvoicerow":
                             Vendorinvoicerow vr = new Vendorinvoicerow();
                             vr.readXml(child);
-                            Vendorinvoice vi2 = (Vendorinvoice)hVendorinvoice[vr.vendorinvoice];
-                            vi2.rowList.Add(vr);
+                            Vendorinvoice rowVendorinvoice = (Vendorinvoice)hVendorinvoice[vr.vendorinvoice];
+                            rowVendorinvoice.rowList.Add(vr);
                             break;
                         case "project":
                             Project p = new Project();
@@ -322,23 +322,23 @@ namespace SolraZo.Updater
                 }
 
                 int total = hInvoice.Values.Count + hVendorinvoice.Values.Count + hCustomer.Values.Count + hVendor.Values.Count + hProject.Values.Count;
-                int i1 = 0;
+                int processed = 0;
                 foreach (Customer child in hCustomer.Values)
                 {
                     if (!worker.CancellationPending)
                     {
-                        foreach (Invoice i3 in hInvoice.Values)
+                        foreach (Invoice invoice in hInvoice.Values)
                         {
-                            if (i3.customer == child.id)
+                            if (invoice.customer == child.id)
                             {
-                                child.reversedVat = i3.reversedVat;
+                                child.reversedVat = invoice.reversedVat;
                                 break;
                             }
                         }
                         child.export();
-                        i1++;
+                        processed++;
                     
-                        int prog = i1 * 100 / total*100/100;
+                        int prog = processed * 100 / total*100/100;
                         worker.ReportProgress(prog);
                     }
                     else
@@ -356,9 +356,9 @@ namespace SolraZo.Updater
                         if (!worker.CancellationPending)
                         {
                             child.export();
-                            i1++;
+                            processed++;
                           
-                            int prog = i1 * 100 / total*100/100;
+                            int prog = processed * 100 / total*100/100;
                             worker.ReportProgress(prog);
                         }
                         else
@@ -385,14 +385,14 @@ namespace SolraZo.Updater
                         if (!worker.CancellationPending)
                         {
 
-                            Customer i2 = (Customer)hCustomer[child.customer];
-                            if (i2 != null)
+                            Customer customer = (Customer)hCustomer[child.customer];
+                            if (customer != null)
                             {
 
                                 try
                                 {
                                     
-                                    child.customerObj = i2;
+                                    child.customerObj = customer;
                                     if (child.export())
                                     {
                                         if (InvCount++ > 0)
@@ -401,9 +401,9 @@ namespace SolraZo.Updater
                                         }
                                         exportedInvoiceIds += child.id;
                                     }
-                                    i1++;
+                                    processed++;
                                 
-                                    int prog = i1 * 100 / total*100/100;
+                                    int prog = processed * 100 / total*100/100;
                                     worker.ReportProgress(prog);
                                 }
                                 catch (Exception ex2)
@@ -434,9 +434,9 @@ namespace SolraZo.Updater
                     if (!worker.CancellationPending)
                     {
                         child.export();
-                        i1++;
+                        processed++;
                    
-                        int prog = i1 * 100 / total*100/100;
+                        int prog = processed * 100 / total*100/100;
                         worker.ReportProgress(prog);
                     }
                     else
@@ -484,9 +484,9 @@ namespace SolraZo.Updater
                                     exportedVendorinvoiceIds += child.id + ":" + child.bookkeepingId;
                                 }
 
-                                i1++;
+                                processed++;
                           
-                                int prog = i1 * 100 / total*100/100;
+                                int prog = processed * 100 / total*100/100;
                                 worker.ReportProgress(prog);
                             }
                             else
@@ -547,20 +547,20 @@ namespace SolraZo.Updater
             req.ContentType = "application/x-www-form-urlencoded";
             req.ContentLength = byteArray.Length;
 
-            Stream rstr = req.GetRequestStream();
-            rstr.Write(byteArray, 0, byteArray.Length);
-            rstr.Close();
+            Stream stream = req.GetRequestStream();
+            stream.Write(byteArray, 0, byteArray.Length);
+            stream.Close();
 
             MainForm.instance.clearWarnings();
 
-            WebResponse wr = req.GetResponse();
-            rstr = wr.GetResponseStream();
-            StreamReader rstrr = new StreamReader(rstr);
-            XmlDocument responsdDoc = new XmlDocument();
-            responsdDoc.Load(rstrr);
+            WebResponse response = req.GetResponse();
+            stream = response.GetResponseStream();
+            StreamReader reader = new StreamReader(stream);
+            XmlDocument responseDoc = new XmlDocument();
+            responseDoc.Load(reader);
             try
             {
-                if (int.Parse(responsdDoc.SelectSingleNode("//response/text()").InnerText) != 1)
+                if (int.Parse(responseDoc.SelectSingleNode("//response/text()").InnerText) != 1)
                 {
                     fSuccess = false;
                 }
@@ -570,9 +570,9 @@ namespace SolraZo.Updater
                 MainForm.log(exception);
             }
            
-            rstrr.Close();
-            rstr.Close();
-            wr.Close();
+            reader.Close();
+            stream.Close();
+            response.Close();
 
             return fSuccess;
         }
@@ -809,12 +809,11 @@ namespace SolraZo.Updater
 
         private int getTwoYearsAgo()
         {
-            DateTime dt1 = DateTime.Now;
-            DateTime dt2 = dt1.AddDays(-365*2);
-            string dateStr1 = dt2.Date.ToString().Substring(0, "yyyy-MM-dd".Length);
-            int param1 = 0;
-            Api.AdkDateToLong(ref dateStr1, ref param1);
-            return param1;
+            DateTime twoYearsAgo = DateTime.Now.AddDays(-365*2);
+            string dateStr = twoYearsAgo.Date.ToString().Substring(0, "yyyy-MM-dd".Length);
+            int julianDate = 0;
+            Api.AdkDateToLong(ref dateStr, ref julianDate);
+            return julianDate;
         }
     }                               
 }

@@ -31,68 +31,68 @@ namespace SolraZo.Utils
         public const int ROT_WORK_TYPE_REPARATION_AV_VITVAROR = 19;
 
         public static string getHouseworkId(Invoicerow ir) {
-            string housworkId = null;
+            string houseworkId = null;
             string subType = ir.rot?"A":"M";
             switch (ir.rotWorkType) {
                 case ROT_WORK_TYPE_BYGG:
-                    housworkId = findTaxDeductionType("R", subType, "Bygg");
+                    houseworkId = findTaxDeductionType("R", subType, "Bygg");
                     break;
                 case ROT_WORK_TYPE_EL:
-                    housworkId = findTaxDeductionType("R", subType, "El");
+                    houseworkId = findTaxDeductionType("R", subType, "El");
                     break;
                 case ROT_WORK_TYPE_GLASPLATARBETE:
-                    housworkId = findTaxDeductionType("R", subType, "GlasPlatarbete");
+                    houseworkId = findTaxDeductionType("R", subType, "GlasPlatarbete");
                     break;
                 case ROT_WORK_TYPE_MARKDRANERING:
-                    housworkId = findTaxDeductionType("R", subType, "MarkDraneringarbete");
+                    houseworkId = findTaxDeductionType("R", subType, "MarkDraneringarbete");
                     break;
                 case ROT_WORK_TYPE_MURNING:
-                    housworkId = findTaxDeductionType("R", subType, "Murning");
+                    houseworkId = findTaxDeductionType("R", subType, "Murning");
                     break;
                 case ROT_WORK_TYPE_MALNINGTAPETSERING:
-                    housworkId = findTaxDeductionType("R", subType, "MalningTapetsering");
+                    houseworkId = findTaxDeductionType("R", subType, "MalningTapetsering");
                     break;
                 case ROT_WORK_TYPE_VVS:
-                    housworkId = findTaxDeductionType("R", subType, "Vvs");
+                    houseworkId = findTaxDeductionType("R", subType, "Vvs");
                     break;
                 case ROT_WORK_TYPE_OVRIGT:
-                    housworkId = findTaxDeductionType("O", "O", "Ovrigkostnad");
+                    houseworkId = findTaxDeductionType("O", "O", "Ovrigkostnad");
                     break;
                 case ROT_WORK_TYPE_ANNANOMSORG:
-                    housworkId = findTaxDeductionType("H", subType, "Personligomsorg");
+                    houseworkId = findTaxDeductionType("H", subType, "Personligomsorg");
                     break;
                 case ROT_WORK_TYPE_BARNPASSNING:
-                    housworkId = findTaxDeductionType("H", subType, "Barnpassning");
+                    houseworkId = findTaxDeductionType("H", subType, "Barnpassning");
                     break;
                 case ROT_WORK_TYPE_HEMTEXTILOCHKLADVARD:
-                    housworkId = findTaxDeductionType("H", subType, "KladOchTextilvard");
+                    houseworkId = findTaxDeductionType("H", subType, "KladOchTextilvard");
                     break;
                 case ROT_WORK_TYPE_LAXHJALP:
-                    housworkId = findTaxDeductionType("H", subType, "Laxhjalp");
+                    houseworkId = findTaxDeductionType("H", subType, "Laxhjalp");
                     break;
                 case ROT_WORK_TYPE_MATLAGNING:
-                    housworkId = findTaxDeductionType("H", subType, "Matlagning");
+                    houseworkId = findTaxDeductionType("H", subType, "Matlagning");
                     break;
                 case ROT_WORK_TYPE_SNOSKOTTNING:
-                    housworkId = findTaxDeductionType("H", subType, "Snoskottning");
+                    houseworkId = findTaxDeductionType("H", subType, "Snoskottning");
                     break;
                 case ROT_WORK_TYPE_STADNING:
-                    housworkId = findTaxDeductionType("H", subType, "Stadning");
+                    houseworkId = findTaxDeductionType("H", subType, "Stadning");
                     break;
                 case ROT_WORK_TYPE_TRADGARDSARBETE:
-                    housworkId = findTaxDeductionType("H", subType, "Tradgardsarbete");
+                    houseworkId = findTaxDeductionType("H", subType, "Tradgardsarbete");
                     break;
                 case ROT_WORK_TYPE_FLYTTJANSTER:
-                    housworkId = findTaxDeductionType("H", subType, "Flyttjanster");
+                    houseworkId = findTaxDeductionType("H", subType, "Flyttjanster");
                     break;
                 case ROT_WORK_TYPE_ITTJANSTER:
-                    housworkId = findTaxDeductionType("H", subType, "ItTjanster");
+                    houseworkId = findTaxDeductionType("H", subType, "ItTjanster");
                     break;
                 case ROT_WORK_TYPE_REPARATION_AV_VITVAROR:
-                    housworkId = findTaxDeductionType("H", subType, "ReparationAvVitvaror");
+                    houseworkId = findTaxDeductionType("H", subType, "ReparationAvVitvaror");
                     break;
             }
-            return housworkId;
+            return houseworkId;
         }
 
         private static string findTaxDeductionType(string type, string subtype, String taxname) {
