@@ -116,10 +116,10 @@ namespace SolraZo.Updater
 
         private void listInvoices(bool export, BackgroundWorker worker, DoWorkEventArgs e)
         {
+            int pData = 0;
             try
             {
                 Api.ADKERROR error;
-                int pData;
 
                 pData = Api.AdkCreateData(ADK_DB_SUP_INV_HEAD);
 
@@ -297,8 +297,14 @@ namespace SolraZo.Updater
                                         request.ContentLength = postBytes.Length;
 
                                         System.IO.Stream requestStream = request.GetRequestStream();
-                                        requestStream.Write(postBytes, 0, postBytes.Length);
-                                        requestStream.Close();
+                                        try
+                                        {
+                                            requestStream.Write(postBytes, 0, postBytes.Length);
+                                        }
+                                        finally
+                                        {
+                                            requestStream.Close();
+                                        }
 
                                         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
@@ -307,12 +313,18 @@ namespace SolraZo.Updater
 
                                         XmlDocument xmlDoc = new XmlDocument();
                                         xmlDoc.XmlResolver = null;
-                                        xmlDoc.Load(streamReader);
+                                        try
+                                        {
+                                            xmlDoc.Load(streamReader);
+                                        }
+                                        finally
+                                        {
+                                            streamReader.Close();
+                                            theResponseStream.Close();
+                                            response.Close();
+                                        }
 
                                         bool responseOk = int.Parse(xmlDoc.SelectSingleNode("//response/text()").InnerText) == 1;
-                                        streamReader.Close();
-                                        theResponseStream.Close();
-                                        response.Close();
 
                                         if (responseOk)
                                         {
@@ -338,13 +350,10 @@ namespace SolraZo.Updater
 
                     error = Api.AdkNext(pData);
                 }
-
-                error = Api.AdkDeleteStruct(pData);
-                VismaUtil.checkError(error, "Failed to remove pData", pData + "");
             }
-            catch (Exception ex)
+            finally
             {
-                MainForm.log(ex);
+                VismaUtil.checkError(Api.AdkDeleteStruct(pData), "Failed to remove pData", pData + "");
             }
         }
 
@@ -374,8 +383,10 @@ namespace SolraZo.Updater
                 }
 
                 MainForm.log("Leverantörsfaktura " + bookkeepingId + " överförd till Cymevel.");
+                Api.AdkDeleteStruct(pData);
                 return;
             }
+            Api.AdkDeleteStruct(pData);
         }
     }
 }

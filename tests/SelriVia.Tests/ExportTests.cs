@@ -12,6 +12,7 @@ namespace SelriVia.Tests
         {
             public readonly string Status, Messages, MessagesAgain;
             public readonly XElement Visma, Cymevel, CymevelAgain;
+            public readonly int Open;
 
             public Exported()
             {
@@ -23,6 +24,7 @@ namespace SelriVia.Tests
                     Messages = app.Messages;
                     Visma = SelriVia.Tests.Visma.Load(app.Company);
                     Cymevel = server.Company;
+                    Open = SelriVia.Tests.Visma.Open(8);
                     app.Transfer("exportVendorinvoices");
                     MessagesAgain = app.Messages;
                     CymevelAgain = server.Company;
@@ -52,6 +54,25 @@ namespace SelriVia.Tests
                 new[] { "vendorNumber", "invoiceNumber", "invoiceDate", "dueDate", "price", "vatPrice", "ocrNumber", "credit" }.Select(f => (string)invoice.Element(f)));
             Assert.Equal(new[] { "4010 0000100 Takpannor 5000" }, invoice.Elements("row").Select(r => string.Join(" ", r.Elements().Select(e => e.Value))));
             Assert.Equal("Inläst till Cymevel", Visma.Field(Visma.Record(exported.Visma, 8, 0, "1"), 24));
+            Assert.Equal(0, exported.Open);
+        }
+
+        // Without Cymevel the export stops at the first invoice to send, says so and releases what it read in Visma.
+        [Fact]
+        public void AnExportThatCannotReachCymevelIsNotReportedAsDone()
+        {
+            using (App app = App.Fresh())
+            {
+                using (new Server())
+                {
+                    app.LogIn();
+                    App.WaitFor(() => app.Enabled("exportVendorinvoices"));
+                }
+                app.Transfer("exportVendorinvoices");
+                Assert.Contains("Fel i hämtning: ", app.Messages);
+                Assert.DoesNotContain("Leverantörsfakturor exporterade till Cymevel!", app.Messages);
+                Assert.Equal(0, Visma.Open(8));
+            }
         }
 
         [Fact]

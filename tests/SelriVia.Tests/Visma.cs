@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 
 namespace SelriVia.Tests
@@ -34,6 +36,16 @@ namespace SelriVia.Tests
         {
             return record.Elements("rows").First(f => (int)f.Attribute("n") == rowsField).Elements("r")
                 .Select(r => string.Join(" ", fields.Select(f => f + "=" + Field(r, f)))).ToList();
+        }
+
+        // How many data structures on this table the program has created in the ADK and not deleted.
+        public static int Open(int table)
+        {
+            IDictionary handles = (IDictionary)typeof(AdkNet4Wrapper.Api).GetField("handles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (typeof(AdkNet4Wrapper.Api).GetField("sync", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            {
+                return handles.Values.Cast<object>().Count(h => h.GetType().Name == "Buffer" && (int)h.GetType().GetField("table").GetValue(h) == table);
+            }
         }
     }
 }
