@@ -548,8 +548,14 @@ namespace SolraZo.Updater
             req.ContentLength = byteArray.Length;
 
             Stream stream = req.GetRequestStream();
-            stream.Write(byteArray, 0, byteArray.Length);
-            stream.Close();
+            try
+            {
+                stream.Write(byteArray, 0, byteArray.Length);
+            }
+            finally
+            {
+                stream.Close();
+            }
 
             MainForm.instance.clearWarnings();
 
@@ -557,7 +563,16 @@ namespace SolraZo.Updater
             stream = response.GetResponseStream();
             StreamReader reader = new StreamReader(stream);
             XmlDocument responseDoc = new XmlDocument();
-            responseDoc.Load(reader);
+            try
+            {
+                responseDoc.Load(reader);
+            }
+            finally
+            {
+                reader.Close();
+                stream.Close();
+                response.Close();
+            }
             try
             {
                 if (int.Parse(responseDoc.SelectSingleNode("//response/text()").InnerText) != 1)
@@ -568,11 +583,8 @@ namespace SolraZo.Updater
             catch (Exception exception)
             {
                 MainForm.log(exception);
+                fSuccess = false;
             }
-           
-            reader.Close();
-            stream.Close();
-            response.Close();
 
             return fSuccess;
         }
@@ -603,47 +615,53 @@ namespace SolraZo.Updater
                         Api.AdkFirst(pData);
                         Api.ADKERROR pError = Api.AdkFind(pData);
                         int partPaymentWork = 0;
-                        while (pError.lRc == ADK_SUCCESS)
+                        try
                         {
-                            if (!worker.CancellationPending)
+                            while (pError.lRc == ADK_SUCCESS)
                             {
-                                if (pError.lRc == ADK_SUCCESS)
+                                if (!worker.CancellationPending)
                                 {
-                                    int validFrom = 0;
-                                    Api.AdkGetDate(pData, 2, ref validFrom);
-                                    if (twoYearsAgo < validFrom)
+                                    if (pError.lRc == ADK_SUCCESS)
                                     {
-                                        double netAmount = -1;
-                                        Api.AdkGetDouble(pData, 1, ref netAmount);
-                                        double DueDateKey = -1;
-                                        Api.AdkGetDouble(pData, 18, ref DueDateKey);
-                                        string validFromStr = new string(' ', 11);
-                                        Api.AdkLongToDate(validFrom, ref validFromStr, 11);
-                                        double totalAmount = -1;
-                                        Api.AdkGetDouble(pData, 25, ref totalAmount);
-
-                                        string key = netAmount + "_" + validFromStr + "_" + totalAmount;
-                                        partPayments.Add(key, DueDateKey);
-                                        partPaymentWork++;
-                                        if (partPaymentWork == 10000)
+                                        int validFrom = 0;
+                                        Api.AdkGetDate(pData, 2, ref validFrom);
+                                        if (twoYearsAgo < validFrom)
                                         {
-                                            partPaymentWork = 0;
+                                            double netAmount = -1;
+                                            Api.AdkGetDouble(pData, 1, ref netAmount);
+                                            double DueDateKey = -1;
+                                            Api.AdkGetDouble(pData, 18, ref DueDateKey);
+                                            string validFromStr = new string(' ', 11);
+                                            Api.AdkLongToDate(validFrom, ref validFromStr, 11);
+                                            double totalAmount = -1;
+                                            Api.AdkGetDouble(pData, 25, ref totalAmount);
+
+                                            string key = netAmount + "_" + validFromStr + "_" + totalAmount;
+                                            partPayments.Add(key, DueDateKey);
+                                            partPaymentWork++;
+                                            if (partPaymentWork == 10000)
+                                            {
+                                                partPaymentWork = 0;
+                                            }
+                                            int progperc = partPaymentWork / 100;
+
+
+                                            worker.ReportProgress(progperc);
                                         }
-                                        int progperc = partPaymentWork / 100;
-
-
-                                        worker.ReportProgress(progperc);
                                     }
                                 }
+                                else
+                                {
+                                    e.Cancel = true;
+                                }
+                                pError = Api.AdkNext(pData);
                             }
-                            else
-                            {
-                                e.Cancel = true;
-                            }
-                            pError = Api.AdkNext(pData);
                         }
-                        pError = Api.AdkDeleteStruct(pData);
-                        VismaUtil.checkError(pError, "Failed to remove pData", "" + pData);
+                        finally
+                        {
+                            pError = Api.AdkDeleteStruct(pData);
+                            VismaUtil.checkError(pError, "Failed to remove pData", "" + pData);
+                        }
 
                         if (Program.DEBUG_LOG)
                         {
@@ -660,61 +678,67 @@ namespace SolraZo.Updater
 
                         int Work = 0;
                         oldError = Api.AdkFind2(oldPData, 0);
-                        while (oldError.lRc == ADK_SUCCESS)
+                        try
                         {
-                            if (!worker.CancellationPending)
+                            while (oldError.lRc == ADK_SUCCESS)
                             {
-                                int oldDebitDate = 0;
-                                Api.AdkGetDate(oldPData, 8, ref oldDebitDate);
-                                if (twoYearsAgo < oldDebitDate)
+                                if (!worker.CancellationPending)
                                 {
-                                    double oldBalance = -1;
-                                    Api.AdkGetDouble(oldPData, 62, ref oldBalance);
+                                    int oldDebitDate = 0;
+                                    Api.AdkGetDate(oldPData, 8, ref oldDebitDate);
+                                    if (twoYearsAgo < oldDebitDate)
+                                    {
+                                        double oldBalance = -1;
+                                        Api.AdkGetDouble(oldPData, 62, ref oldBalance);
 
-                                    double invoiceRef = lookupInvoiceNumber(oldPData);
-                                    if (oldBalance == 0)
-                                    {
-                                        int oldMaturity = 0;
-                                        Api.AdkGetDate(oldPData, 120, ref oldMaturity);
-                                        string oldMaturityStr = new string(' ', 11);
-                                        Api.AdkLongToDate(oldMaturity, ref oldMaturityStr, 11);
-                                        Invoice invoice = new Invoice();
-                                        invoice.number = (long)invoiceRef; //Observera som det inte är något egentligt nr som tas in
-                                        invoice.paymentDateString = oldMaturityStr;
-                                        paidInvoices.Add(
-                                            invoiceRef,
-                                            invoice
-                                        );
-                                    }
+                                        double invoiceRef = lookupInvoiceNumber(oldPData);
+                                        if (oldBalance == 0)
+                                        {
+                                            int oldMaturity = 0;
+                                            Api.AdkGetDate(oldPData, 120, ref oldMaturity);
+                                            string oldMaturityStr = new string(' ', 11);
+                                            Api.AdkLongToDate(oldMaturity, ref oldMaturityStr, 11);
+                                            Invoice invoice = new Invoice();
+                                            invoice.number = (long)invoiceRef; //Observera som det inte är något egentligt nr som tas in
+                                            invoice.paymentDateString = oldMaturityStr;
+                                            paidInvoices.Add(
+                                                invoiceRef,
+                                                invoice
+                                            );
+                                        }
 
-                                    else if (oldBalance == -1)
-                                    {
-                                        MainForm.instance.logWarning("Balance could not be retrieved for ignored invoice " +
-                                            invoiceRef + ": " + oldBalance);
-                                    }
+                                        else if (oldBalance == -1)
+                                        {
+                                            MainForm.instance.logWarning("Balance could not be retrieved for ignored invoice " +
+                                                invoiceRef + ": " + oldBalance);
+                                        }
 
-                                    else if (oldBalance < 1.0 && oldBalance > -1)
-                                    {
-                                        MainForm.instance.logWarning("Balance is small for ignored invoice " +
-                                            invoiceRef + ": " + oldBalance);
+                                        else if (oldBalance < 1.0 && oldBalance > -1)
+                                        {
+                                            MainForm.instance.logWarning("Balance is small for ignored invoice " +
+                                                invoiceRef + ": " + oldBalance);
+                                        }
+                                        Work++;
+                                        if (Work == 10000)
+                                        {
+                                            Work = 0;
+                                        }
+                                        int progPerc = Work / 100;
+                                        worker.ReportProgress(progPerc);
                                     }
-                                    Work++;
-                                    if (Work == 10000)
-                                    {
-                                        Work = 0;
-                                    }
-                                    int progPerc = Work / 100;
-                                    worker.ReportProgress(progPerc);
                                 }
+                                else
+                                {
+                                    e.Cancel = true;
+                                }
+                                oldError = Api.AdkNext(oldPData);
                             }
-                            else
-                            {
-                                e.Cancel = true;
-                            }
-                            oldError = Api.AdkNext(oldPData);
                         }
-                        oldError = Api.AdkDeleteStruct(oldPData);
-                        VismaUtil.checkError(oldError, "Failed to remove oldPData", "" + oldPData);
+                        finally
+                        {
+                            oldError = Api.AdkDeleteStruct(oldPData);
+                            VismaUtil.checkError(oldError, "Failed to remove oldPData", "" + oldPData);
+                        }
 
                         if (Program.DEBUG_LOG)
                         {
@@ -810,7 +834,7 @@ namespace SolraZo.Updater
         private int getTwoYearsAgo()
         {
             DateTime twoYearsAgo = DateTime.Now.AddDays(-365*2);
-            string dateStr = twoYearsAgo.Date.ToString().Substring(0, "yyyy-MM-dd".Length);
+            string dateStr = DateUtil.formatDate(twoYearsAgo);
             int julianDate = 0;
             Api.AdkDateToLong(ref dateStr, ref julianDate);
             return julianDate;
