@@ -571,6 +571,7 @@ namespace SolraZo.Struct {
                     i++;
                 } while (i <= 10000);
             }
+            Api.AdkDeleteStruct(oldPData);
 
             foreach (var invoicerotdistribution in rotdistributionList) {
                 try {
@@ -621,6 +622,8 @@ namespace SolraZo.Struct {
                         err = Api.AdkAdd(startrow);
                         VismaUtil.checkError(err, "Lägga till ROT-information", invoicerotdistribution.ToString());
                     }
+                    Api.AdkDeleteStruct(oldPData2);
+                    Api.AdkDeleteStruct(startrow);
                 } catch (Exception e) {
                     MainForm.log(e);
                 }

@@ -117,6 +117,7 @@ namespace SolraZo.Utils
                             Api.AdkGetStr(pIndataPtr, 0, ref id, id.Length);
                             VismaUtil.checkError(error, "id", id);
 
+                            Api.AdkDeleteStruct(pIndataPtr);
                             return id;
                         }
                     }
@@ -124,6 +125,7 @@ namespace SolraZo.Utils
                     error = Api.AdkNext(pIndataPtr);
                 } while (error.lRc == 0);
             }
+            Api.AdkDeleteStruct(pIndataPtr);
             MainForm.log("Failed findTaxDeductionType. type = " + type + ", subtype = " + subtype + ", taxname = " + taxname);
             return null;
         }

@@ -11,6 +11,7 @@ namespace SelriVia.Tests
         {
             public readonly string Status, Messages, StatusAgain, MessagesAgain;
             public readonly XElement Visma, VismaAgain, Cymevel;
+            public readonly int[] Open;
 
             public Fetched()
             {
@@ -23,6 +24,7 @@ namespace SelriVia.Tests
                     Messages = app.Messages;
                     Visma = SelriVia.Tests.Visma.Load(app.Company);
                     Cymevel = server.Company;
+                    Open = new[] { SelriVia.Tests.Visma.Open(102), SelriVia.Tests.Visma.Open(83) };
                     StatusAgain = app.Transfer("SyncButton");
                     MessagesAgain = app.Messages;
                     VismaAgain = SelriVia.Tests.Visma.Load(app.Company);
@@ -97,6 +99,8 @@ namespace SelriVia.Tests
             Assert.Equal(new[] { "114=H14A" }, Visma.Rows(rut, 19, 114));
             XElement distribution = Visma.Record(fetched.Visma, 102, 0, "1005");
             Assert.Equal(new[] { "19700101-1234", "Per Persson", "1500" }, new[] { 1, 2, 3 }.Select(f => Visma.Field(distribution, f)));
+            // The ROT distributions and the tax reduction types they were looked up in are released in Visma.
+            Assert.Equal(new[] { 0, 0 }, fetched.Open);
         }
 
         [Fact]
