@@ -87,100 +87,107 @@ namespace SolraZo.Updater
             int pData = Api.AdkCreateData(0);
             RandomNumberGenerator rnd = RandomNumberGenerator.Create();
 
-            rc = Api.AdkFind(pData);
-            while (rc.lRc == 0)
+            try
             {
-                string kundnummer = getString(pData, (int)CustomerAttributes.number);
-                kundnummer = kundnummer.Trim();
-                
-                int inactive = getBool(pData, 112);
-
-                if (kundnummer != null && kundnummer != "" && inactive != 1) 
+                rc = Api.AdkFind(pData);
+                while (rc.lRc == 0)
                 {
-                    int type = 0;
-                    string orgNr = getString(pData, (int)CustomerAttributes.registrationNumber);
-                    if (orgNr != null) {
-                        if (orgNr.Length >= 12 && (orgNr.StartsWith("19") || orgNr.StartsWith("20"))) {
-                            orgNr = orgNr.Substring(2);
-                            type = 10001;
-                        } else {
-                            type = 10000;
-                        }
-                    }
+                    string kundnummer = getString(pData, (int)CustomerAttributes.number);
+                    kundnummer = kundnummer.Trim();
+                
+                    int inactive = getBool(pData, 112);
 
-                    //kolla om finns i kundlistan
-                    bool alreadyExported = false;
-
-                    foreach (string customerNo in customerNumbers)
+                    if (kundnummer != null && kundnummer != "" && inactive != 1) 
                     {
-                        if (customerNo == kundnummer)
-                        {
-                            alreadyExported = true;
-                            break;
-                        }
-
-                    }
-                    
-                    if (alreadyExported == false)
-                    {
-                        SelriVia.Struct.CustomerJson c = new SelriVia.Struct.CustomerJson();
-                        c.id = 0;
-                        c.company = int.Parse(MainForm.instance.company.id);
-                        c.reference = kundnummer;
-                        c.name = getString(pData, (int)CustomerAttributes.name);
-                        c.registrationNumber = orgNr;
-                        
-                        var invoiceAddress = new SelriVia.Struct.AddressJson();
-                        
-                        invoiceAddress.address = getString(pData, (int)CustomerAttributes.address);
-                        string zipCode = getString(pData, (int)CustomerAttributes.zip);
-                        if (zipCode != null) {
-                            zipCode = zipCode.Replace(" ", "");
-                        }
-                        invoiceAddress.zip = zipCode;
-                        invoiceAddress.city = getString(pData, (int)CustomerAttributes.city);
-                        string countryCode = getString(pData, (int)CustomerAttributes.countryCodeUpper);
-                        invoiceAddress.country = getCountryId(countryCode);
-                        c.invoiceAddressObject = invoiceAddress;
-
-                        c.phone0 = getString(pData, (int)CustomerAttributes.phone0);
-                        c.phone1 = getString(pData, (int)CustomerAttributes.phone1);
-                        c.email = getString(pData, (int)CustomerAttributes.email);
-                        c.vatNumber = getString(pData, (int)CustomerAttributes.vatNumber);
-                        c.note = getString(pData, (int)CustomerAttributes.note);
-                        c.paymentTerms = 30;
-                        c.reversedVat = false;
-                        c.active = true;
-                        c.type = type;
-                        c.insightCode = generateInsightCode(rnd);
-
-                        // cont pers handled here
-                        string contactPerson = getString(pData, 22);
-                        if (contactPerson != null && contactPerson != "")
-                        {
-                            var customerContactList = new List<SelriVia.Struct.CustomercontactJson>();
-                            char[] delimiters = new char[]{ ' ' };
-                            string[] nameParts = contactPerson.Split(delimiters);
-                            if (nameParts.Length >= 2)
-                            {
-                                var contact = new SelriVia.Struct.CustomercontactJson();
-                                contact.firstName = nameParts[0];
-                                contact.lastName = nameParts[1];
-                                customerContactList.Add(contact);
-
-                                c.contactList = customerContactList;
+                        int type = 0;
+                        string orgNr = getString(pData, (int)CustomerAttributes.registrationNumber);
+                        if (orgNr != null) {
+                            if (orgNr.Length >= 12 && (orgNr.StartsWith("19") || orgNr.StartsWith("20"))) {
+                                orgNr = orgNr.Substring(2);
+                                type = 10001;
+                            } else {
+                                type = 10000;
                             }
                         }
 
-                        MainForm.log("Sending customer to Cymevel: " + c.name + ", " + orgNr);
+                        //kolla om finns i kundlistan
+                        bool alreadyExported = false;
 
-                        sendCustomerToCymevel(c);
-                    }
+                        foreach (string customerNo in customerNumbers)
+                        {
+                            if (customerNo == kundnummer)
+                            {
+                                alreadyExported = true;
+                                break;
+                            }
+
+                        }
+                    
+                        if (alreadyExported == false)
+                        {
+                            SelriVia.Struct.CustomerJson c = new SelriVia.Struct.CustomerJson();
+                            c.id = 0;
+                            c.company = int.Parse(MainForm.instance.company.id);
+                            c.reference = kundnummer;
+                            c.name = getString(pData, (int)CustomerAttributes.name);
+                            c.registrationNumber = orgNr;
+                        
+                            var invoiceAddress = new SelriVia.Struct.AddressJson();
+                        
+                            invoiceAddress.address = getString(pData, (int)CustomerAttributes.address);
+                            string zipCode = getString(pData, (int)CustomerAttributes.zip);
+                            if (zipCode != null) {
+                                zipCode = zipCode.Replace(" ", "");
+                            }
+                            invoiceAddress.zip = zipCode;
+                            invoiceAddress.city = getString(pData, (int)CustomerAttributes.city);
+                            string countryCode = getString(pData, (int)CustomerAttributes.countryCodeUpper);
+                            invoiceAddress.country = getCountryId(countryCode);
+                            c.invoiceAddressObject = invoiceAddress;
+
+                            c.phone0 = getString(pData, (int)CustomerAttributes.phone0);
+                            c.phone1 = getString(pData, (int)CustomerAttributes.phone1);
+                            c.email = getString(pData, (int)CustomerAttributes.email);
+                            c.vatNumber = getString(pData, (int)CustomerAttributes.vatNumber);
+                            c.note = getString(pData, (int)CustomerAttributes.note);
+                            c.paymentTerms = 30;
+                            c.reversedVat = false;
+                            c.active = true;
+                            c.type = type;
+                            c.insightCode = generateInsightCode(rnd);
+
+                            // cont pers handled here
+                            string contactPerson = getString(pData, 22);
+                            if (contactPerson != null && contactPerson != "")
+                            {
+                                var customerContactList = new List<SelriVia.Struct.CustomercontactJson>();
+                                char[] delimiters = new char[]{ ' ' };
+                                string[] nameParts = contactPerson.Split(delimiters, 2);
+                                if (nameParts.Length >= 2)
+                                {
+                                    var contact = new SelriVia.Struct.CustomercontactJson();
+                                    contact.firstName = nameParts[0];
+                                    contact.lastName = nameParts[1];
+                                    customerContactList.Add(contact);
+
+                                    c.contactList = customerContactList;
+                                }
+                            }
+
+                            MainForm.log("Sending customer to Cymevel: " + c.name + ", " + orgNr);
+
+                            sendCustomerToCymevel(c);
+                        }
   
+                    }
+
+
+                    rc = Api.AdkNext(pData);
                 }
-
-
-                rc = Api.AdkNext(pData);
+            }
+            finally
+            {
+                Api.AdkDeleteStruct(pData);
             }
         }
 

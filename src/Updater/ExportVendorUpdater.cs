@@ -87,75 +87,82 @@ namespace SolraZo.Updater
         {
             Api.ADKERROR rc;
             int pData = Api.AdkCreateData(Vendor.ADK_DB_SUPPLIER);
-            rc = Api.AdkFind(pData);
-            while (rc.lRc == 0)
+            try
             {
-                string bankgiro = getString(pData, Vendor.ADK_SUPPLIER_BANK_GIRO);
-                bankgiro = bankgiro.Trim();
-
-                string plusgiro = getString(pData, Vendor.ADK_SUPPLIER_POST_GIRO);
-                plusgiro = plusgiro.Trim();
-
-                int inactive = getBool(pData, 57);
-
-                if ((bankgiro != null && bankgiro != "") || (plusgiro != null && plusgiro != ""))
+                rc = Api.AdkFind(pData);
+                while (rc.lRc == 0)
                 {
-                    //and not inactive
-                    if (inactive != 1)
+                    string bankgiro = getString(pData, Vendor.ADK_SUPPLIER_BANK_GIRO);
+                    bankgiro = bankgiro.Trim();
+
+                    string plusgiro = getString(pData, Vendor.ADK_SUPPLIER_POST_GIRO);
+                    plusgiro = plusgiro.Trim();
+
+                    int inactive = getBool(pData, 57);
+
+                    if ((bankgiro != null && bankgiro != "") || (plusgiro != null && plusgiro != ""))
                     {
-                        bool alreadyExported = false;
-                        //kolla om finns i vendorlistan
-                        foreach (Vendor v in vendors)
+                        //and not inactive
+                        if (inactive != 1)
                         {
-                            if ((bankgiro != null && bankgiro != "" && v.bankgiro == bankgiro) || (plusgiro != null && plusgiro != "" && v.plusgiro == plusgiro))
+                            bool alreadyExported = false;
+                            //kolla om finns i vendorlistan
+                            foreach (Vendor v in vendors)
                             {
-                                alreadyExported = true;
-                                break;
-                            }
-                        }
-
-                        //if not in list => export to Cymevel
-                        if (alreadyExported == false)
-                        {
-                            SelriVia.Struct.VendorJson vendor = new SelriVia.Struct.VendorJson();
-                            vendor.id = 0;
-                            vendor.company = int.Parse(MainForm.instance.company.id);
-                            vendor.name = getString(pData, Vendor.ADK_SUPPLIER_NAME);
-                            vendor.number = getString(pData, Vendor.ADK_SUPPLIER_NUMBER);
-                            vendor.registrationNumber = getString(pData, 14);
-                            vendor.bankgiro = bankgiro;
-                            vendor.plusgiro = plusgiro;
-
-                            vendor.address = getString(pData, 3);
-                            string zipCode = getString(pData, 6);
-                            int zip = 0;
-                            if (zipCode != null) {
-                                zipCode = zipCode.Replace(" ", "");
-                                if (Int32.TryParse(zipCode, out zip)) {
-                                    vendor.zip = zip;
+                                if ((bankgiro != null && bankgiro != "" && v.bankgiro == bankgiro) || (plusgiro != null && plusgiro != "" && v.plusgiro == plusgiro))
+                                {
+                                    alreadyExported = true;
+                                    break;
                                 }
                             }
-                            vendor.city = getString(pData, 7);
 
-                            string countryCode = getString(pData, 8);
-                            vendor.country = getCountryId(countryCode);
+                            //if not in list => export to Cymevel
+                            if (alreadyExported == false)
+                            {
+                                SelriVia.Struct.VendorJson vendor = new SelriVia.Struct.VendorJson();
+                                vendor.id = 0;
+                                vendor.company = int.Parse(MainForm.instance.company.id);
+                                vendor.name = getString(pData, Vendor.ADK_SUPPLIER_NAME);
+                                vendor.number = getString(pData, Vendor.ADK_SUPPLIER_NUMBER);
+                                vendor.registrationNumber = getString(pData, 14);
+                                vendor.bankgiro = bankgiro;
+                                vendor.plusgiro = plusgiro;
+
+                                vendor.address = getString(pData, 3);
+                                string zipCode = getString(pData, 6);
+                                int zip = 0;
+                                if (zipCode != null) {
+                                    zipCode = zipCode.Replace(" ", "");
+                                    if (Int32.TryParse(zipCode, out zip)) {
+                                        vendor.zip = zip;
+                                    }
+                                }
+                                vendor.city = getString(pData, 7);
+
+                                string countryCode = getString(pData, 8);
+                                vendor.country = getCountryId(countryCode);
                             
-                            vendor.phone0 = getString(pData, 9);
-                            vendor.phone1 = getString(pData, 10);
-                            vendor.email = getString(pData, 43);
-                            vendor.note = getString(pData, 50);
-                            vendor.paymentTerms = 30;
+                                vendor.phone0 = getString(pData, 9);
+                                vendor.phone1 = getString(pData, 10);
+                                vendor.email = getString(pData, 43);
+                                vendor.note = getString(pData, 50);
+                                vendor.paymentTerms = 30;
 
-                            vendor.active = true;
+                                vendor.active = true;
 
-                            MainForm.log("Skickar leverantör till Cymevel: " + vendor.name + ", " + vendor.bankgiro + ", " + vendor.plusgiro);
+                                MainForm.log("Skickar leverantör till Cymevel: " + vendor.name + ", " + vendor.bankgiro + ", " + vendor.plusgiro);
 
-                            sendVendorToCymevel(vendor);
+                                sendVendorToCymevel(vendor);
+                            }
+
                         }
-
                     }
+                    rc = Api.AdkNext(pData);
                 }
-                rc = Api.AdkNext(pData);
+            }
+            finally
+            {
+                Api.AdkDeleteStruct(pData);
             }
         }
 

@@ -170,6 +170,7 @@ namespace SolraZo.Updater
 
                 } while (adkError.lRc == Api.RC_OK);
             }
+            Api.AdkDeleteStruct(pData);
 
             string url = MainForm.instance.getServerAddress() + "business/UpdateVismaAccounts?" + "s=" + DateTime.Now.Ticks + "&uid=" + MainForm.instance.user.idExternal + "&cert=" + MainForm.instance.user.password.Substring(0, 7) +
                     "&registrationNumber=" + MainForm.instance.companyRegistrationNumber + "&uncomp=1";
@@ -182,15 +183,16 @@ namespace SolraZo.Updater
             byte[] byteArray = Encoding.UTF8.GetBytes(postData);
 
             request.ContentLength = byteArray.Length;
-            Stream dataStream = request.GetRequestStream();
-            dataStream.Write(byteArray, 0, byteArray.Length);
+            using (Stream dataStream = request.GetRequestStream())
+            {
+                dataStream.Write(byteArray, 0, byteArray.Length);
+            }
 
-            dataStream.Close();
-
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
-            reader.ReadToEnd();
-            response.Close();
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default))
+            {
+                reader.ReadToEnd();
+            }
 
             MainForm.log("Kontoplan synkroniserad!");
         }

@@ -32,6 +32,7 @@ namespace SelriVia.Tests
                     Assert.Equal(12, accounts.Elements("account").Count());
                     Assert.Equal("1510 Kundfordringar", Line(accounts.Elements("account").First(), "number", "name"));
                     Assert.DoesNotContain(accounts.Elements("account"), a => (string)a.Element("number") == "1999");
+                    Assert.Equal(0, Visma.Open(11));
                 }
                 app.Menu("synkroniseraKontoplanToolStripMenuItem");
                 Assert.Equal("Överföring misslyckades!", app.Finish());
@@ -53,7 +54,8 @@ namespace SelriVia.Tests
                 XElement[] sent = server.Company.Elements("customer").Skip(2).ToArray();
                 Assert.Equal(new[] { "3 K2 Brf Lönnen 769600-1234 10000 Lönngatan 9 41101 Göteborg NO", "4 K3 Eva Ek 750101-1234 10001 Björkstigen 1 75220 Uppsala " },
                     sent.Select(c => Line(c, "id", "reference", "name", "registrationNumber", "type", "address", "zip", "city", "countryCode")));
-                Assert.Equal("Lars Lind", Line(sent[0].Element("contactList").Element("customercontact"), "firstName", "lastName"));
+                Assert.Equal(0, Visma.Open(0));
+                Assert.Equal("Lars af Lind", Line(sent[0].Element("contactList").Element("customercontact"), "firstName", "lastName"));
                 Assert.Empty(sent[1].Element("contactList").Elements());
                 app.Menu("synkaKunderToolStripMenuItem");
                 app.WaitForMessage("Kunder synkroniserade med Cymevel.");
@@ -71,6 +73,7 @@ namespace SelriVia.Tests
                 App.WaitFor(() => app.Enabled("SyncButton"));
                 app.Menu("synkroniseraLeverantörerToolStripMenuItem");
                 app.WaitForMessage("Leverantörer synkroniserade med Cymevel.");
+                Assert.Equal(0, Visma.Open(12));
                 Assert.Equal(new[] { "3 L2 Elgrossisten AB  12345-6 556444-5555 Kabelvägen 2 72130 Västerås 0" },
                     server.Company.Elements("vendor").Skip(2).Select(v => Line(v, "id", "number", "name", "bankgiro", "plusgiro", "registrationNumber", "address", "zip", "city", "country")));
                 app.Menu("synkroniseraLeverantörerToolStripMenuItem");
