@@ -500,7 +500,7 @@ namespace SolraZo
             {
                 this.Invoke((MethodInvoker)(() =>
                 {
-                    bool enable = user != null && hasVismaConnection && !syncInProgress && company.id != null;
+                    bool enable = user != null && hasVismaConnection && !syncInProgress && company != null && company.id != null;
                     fromDateTimePicker.Enabled = enable;
                     toDateTimePicker.Enabled = enable;
                     SyncButton.Enabled = enable;

@@ -56,9 +56,10 @@ namespace SolraZo.Struct
                 VismaUtil.checkError(error, "Failed to set account name to oldPData", number);
 
                 error = Api.AdkAdd(pDataNew);
-                VismaUtil.checkError(error, "Lägga till konto", ToString());
-
-                MainForm.log("Konto inlagt: " + number + " - " + name);
+                if (VismaUtil.checkError(error, "Lägga till konto", ToString()))
+                {
+                    MainForm.log("Konto inlagt: " + number + " - " + name);
+                }
 
                 error = Api.AdkDeleteStruct(pDataNew);
                 VismaUtil.checkError(error, "Failed to remove pData", pDataNew + "");

@@ -57,6 +57,9 @@ namespace SolraZo.Struct {
 					case "phone0":
 						phone0 = node.InnerText;
 						break;
+					case "phone1":
+						phone1 = node.InnerText;
+						break;
 					case "email":
 						email = node.InnerText;
 						break;
@@ -125,8 +128,9 @@ namespace SolraZo.Struct {
 				
 				if (c.lRc != 0) {
 					c = Api.AdkAdd(pData);
-					VismaUtil.checkError(c, "Lägga till kontakt", ""+this);
-					MainForm.log("Kontakt inlagd: "+this.number+" - "+name);
+					if (VismaUtil.checkError(c, "Lägga till kontakt", ""+this)) {
+						MainForm.log("Kontakt inlagd: "+this.number+" - "+name);
+					}
 				}
 				else {
 					double oldId = 0;
@@ -134,8 +138,9 @@ namespace SolraZo.Struct {
 					c = Api.AdkSetDouble(pData, 0, oldId);
 					VismaUtil.checkError(c, "oldId", ""+oldId);
 					c = Api.AdkUpdate(pData);
-					VismaUtil.checkError(c, "Uppdatera kontakt", ""+this);
-					MainForm.log("Kontakt uppdaterad: "+this.number+" - "+name);
+					if (VismaUtil.checkError(c, "Uppdatera kontakt", ""+this)) {
+						MainForm.log("Kontakt uppdaterad: "+this.number+" - "+name);
+					}
 				}
 				
 				//Remove old pData

@@ -55,9 +55,10 @@ namespace SolraZo.Struct
                 VismaUtil.checkError(error, "Failed to set profit centre name to pData", name);
 
                 error = Api.AdkAdd(pDataNew);
-                VismaUtil.checkError(error, "Lägga till resultatenhet", number + " - " + name);
-
-                MainForm.log("Resultatenhet inlagd: " + number + " - " + name);
+                if (VismaUtil.checkError(error, "Lägga till resultatenhet", number + " - " + name))
+                {
+                    MainForm.log("Resultatenhet inlagd: " + number + " - " + name);
+                }
 
                 error = Api.AdkDeleteStruct(pDataNew);
                 VismaUtil.checkError(error, "Failed to remove pData", pDataNew + "");

@@ -57,9 +57,10 @@ namespace SolraZo.Struct
                 VismaUtil.checkError(error, "Failed to set unit name to oldPData", swedishName);
 
                 error = Api.AdkAdd(pDataNew);
-                VismaUtil.checkError(error, "Enhet tillagd ", ToString());
-
-                MainForm.log("Enhet inlagd: " + swedishName);
+                if (VismaUtil.checkError(error, "Enhet tillagd ", ToString()))
+                {
+                    MainForm.log("Enhet inlagd: " + swedishName);
+                }
 
                 error = Api.AdkDeleteStruct(pDataNew);
                 VismaUtil.checkError(error, "Failed to remove pData", pDataNew + "");               

@@ -6,7 +6,7 @@ namespace SolraZo.Utils
     {
         public static string Encode64String(string toEncode)
         {
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
             return System.Convert.ToBase64String(bytes);
         }
     }

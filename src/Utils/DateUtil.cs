@@ -52,7 +52,7 @@ namespace SolraZo.Utils
         }
         public static string formatTime(DateTime dt)
         {
-            return String.Format("{0:yyyy-MM-dd hh:mm:ss}", dt);
+            return String.Format("{0:yyyy-MM-dd HH:mm:ss}", dt);
         }
 
         public static long Year2000Time()

@@ -37,7 +37,7 @@ namespace SolraZo.Utils
         public static string EncodeTo64(string toEncode)
         {
             byte[] toEncodeAsBytes
-                  = System.Text.Encoding.ASCII.GetBytes(toEncode);
+                  = System.Text.Encoding.UTF8.GetBytes(toEncode);
             return System.Convert.ToBase64String(toEncodeAsBytes);
         }
     }
