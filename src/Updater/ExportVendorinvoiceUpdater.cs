@@ -383,8 +383,7 @@ namespace SolraZo.Updater
                 }
 
                 MainForm.log("Leverantörsfaktura " + bookkeepingId + " överförd till Cymevel.");
-                Api.AdkDeleteStruct(pData);
-                return;
+                break;
             }
             Api.AdkDeleteStruct(pData);
         }
